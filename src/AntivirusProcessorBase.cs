@@ -195,7 +195,7 @@ namespace BusinessRules.Antivirus
                 description.ThreatName = processingInfo.Threats.First().ThreatName;
                 // One non-suspicious threat is enough to mark the object Infected. With two
                 // suspicious threats and one real one, it is Infected.
-                description.ObjectType = processingInfo.Threats.Any(threat => !threat.IsSuspicious) ? ScannedObjectType.Infected : ScannedObjectType.Suspicious;
+                description.ObjectType = processingInfo.Threats.Any(threat => !threat.IsSuspicious) ? ScannedObjectType.Infected : ScannedObjectType.Suspected;
                 description.Action = GetScannedObjectAction(processingInfo);
             }
 

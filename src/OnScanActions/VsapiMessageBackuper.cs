@@ -3,6 +3,7 @@ using System.Linq;
 using BusinessRules.Scanning;
 using Configuration.SecurityForExchange.Antivirus;
 using Common.Emailing;
+using Enterprise.AmPDK.Interfaces;
 using Enterprise.Common;
 using Enterprise.Common.ActiveDirectory;
 using Enterprise.Common.Localizing;

@@ -132,7 +132,7 @@ namespace BusinessRules.Antivirus.PreprocessFilters
 
         private static bool IsMessageExcludedOnEws(IVsapiMessage message, IExpandedScanExcludedItem expandedScanExcludedItem)
         {
-            return message.InterceptorType == MessageProperties.InterceptorType.EWS && IsMessagePropertyMatchedFilter(message.ReceivedByEmailAddress, expandedScanExcludedItem.Email);
+            return message.InterceptorType == InterceptorType.EWS && IsMessagePropertyMatchedFilter(message.ReceivedByEmailAddress, expandedScanExcludedItem.Email);
         }
 
         private static bool IsMessagePropertyMatchedFilter(string messageProperty, string filter)

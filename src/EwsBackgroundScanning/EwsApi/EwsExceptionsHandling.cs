@@ -10,7 +10,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning.EwsApi
     /// </summary>
     public static class EwsExceptionsHandling
     {
-        public static bool IsExpectedException(Exception exception)
+        public static bool IsExpectedException(this Exception exception)
         {
             string message;
             // The message is computed but discarded; callers only need the yes or no answer.

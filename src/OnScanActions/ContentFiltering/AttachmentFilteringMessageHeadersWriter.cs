@@ -61,12 +61,12 @@ namespace BusinessRules.Antivirus.OnScanActions.ContentFiltering
         {
             string[] triggeredAttachmentFilters =
                 messageScanContext.GetTriggeredAttachmentFilters(
-                    format: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultFormatFilter(_resourceProvider),
-                    mask: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultFilterByMask(_resourceProvider),
-                    tooBig: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultSizeFilter(_resourceProvider),
-                    macro: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultMacroFilter(_resourceProvider),
-                    passwordProtected: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultPasswordProtectedFilter(_resourceProvider),
-                    keywords: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_BodyScanResultKeywordsFilter(_resourceProvider));
+                    filterByFormat: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultFormatFilter(_resourceProvider),
+                    filterByMask: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultFilterByMask(_resourceProvider),
+                    filterBySize: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultSizeFilter(_resourceProvider),
+                    filterByMacro: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultMacroFilter(_resourceProvider),
+                    filterByProtected: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultPasswordProtectedFilter(_resourceProvider),
+                    filterByKeywords: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_BodyScanResultKeywordsFilter(_resourceProvider));
 
             // An empty list becomes the clean text rather than an empty header value.
             if (!triggeredAttachmentFilters.Any())
