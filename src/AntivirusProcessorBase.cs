@@ -416,7 +416,7 @@ namespace BusinessRules.Antivirus
 
                 return new AntivirusScanningParameters(
                     cleaningMode: _actionToCleaningModeMap[action],
-                    excludeArchivedObjects: !_antivirusSettings.ExclusionSettings.ExcludeArchives,
+                    excludeArchivedObjects: _antivirusSettings.ExclusionSettings.ExcludeArchives,
                     timeout: timeout,
                     udsTimeout: TimeSpan.FromSeconds(_antivirusSettings.CommonSettings.CloudTimeout),
                     useMaximumDepth: _antivirusSettings.ExclusionSettings.UseMaximumDepth,
