@@ -12,25 +12,37 @@ namespace Example
 {
     /// <summary>
     /// Plays the hosts of the business-rules assembly from the command line; "transport" plays the
-    /// Exchange transport agent for one message.
+    /// Exchange transport agent for each message in turn.
     /// </summary>
-    public static class Program
+    public static partial class Program
     {
         /// <summary>The header this agent keeps the anti-virus stamp of a message in.</summary>
         private const string StampHeaderName = "X-Antivirus-Stamp";
 
         public static int Main(string[] args)
         {
-            if (args.Length < 2 || args[0] != "transport")
+            var operands = Operands(args);
+            if (operands.Count < 1)
             {
-                Console.Error.WriteLine("usage: dotnet run --project example -- transport MESSAGE.eml [--settings PATH] [--out DIR]");
-                Console.Error.WriteLine("  transport  scans MESSAGE.eml as the Exchange transport agent and writes the result into the output folder");
-                return 2;
+                return Usage();
             }
 
             var settings = Option(args, "--settings") ?? Path.Combine(AppContext.BaseDirectory, "antivirus.settings.json");
             var start = new AntivirusStart(settings, Option(args, "--out"));
-            return Transport(start, args[1]);
+            switch (operands[0])
+            {
+                case "transport" when operands.Count > 1:
+                    return operands.Skip(1).Select(path => Transport(start, path)).Max();
+                default:
+                    return Usage();
+            }
+        }
+
+        private static int Usage()
+        {
+            Console.Error.WriteLine("usage: dotnet run --project example -- COMMAND ARGUMENTS [--settings PATH] [--out DIR]");
+            Console.Error.WriteLine("  transport MESSAGE.eml ...  scans each message in turn as the Exchange transport agent and writes the results into the output folder");
+            return 2;
         }
 
         private static int Transport(AntivirusStart start, string path)
@@ -39,7 +51,7 @@ namespace Example
             var properties = CreateProperties(start, message, out var contentId);
 
             var result = start.Transport.Process(new AntivirusTransportProcessorRequest(contentId, properties));
-            Console.WriteLine("action: " + result.ProcessResult.Action + ", status: " + result.ProcessResult.KashellResult
+            Console.WriteLine(Path.GetFileName(path) + ": action: " + result.ProcessResult.Action + ", status: " + result.ProcessResult.KashellResult
                               + ", verdict: " + (result.ProcessResult.VerdictName.Length > 0 ? result.ProcessResult.VerdictName : "none"));
 
             if (result.ProcessResult.Action == FilterAction.DeleteMessage)
@@ -167,6 +179,12 @@ namespace Example
                 FileName = attachment.Name,
                 ContentDisposition = new ContentDisposition(ContentDisposition.Attachment) { FileName = attachment.Name }
             });
+        }
+
+        /// <summary>The arguments that are not options or option values.</summary>
+        private static IList<string> Operands(string[] args)
+        {
+            return args.Where((arg, index) => !arg.StartsWith("--") && (index == 0 || !args[index - 1].StartsWith("--"))).ToList();
         }
 
         private static string Option(string[] args, string name)

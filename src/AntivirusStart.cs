@@ -52,7 +52,7 @@ namespace BusinessRules.Antivirus
     /// platform services, and keeps its parts reachable (a test can build a processor behind the
     /// licence check with <see cref="CreateProcessor"/>).
     /// </summary>
-    public sealed class AntivirusStart
+    public sealed partial class AntivirusStart
     {
         private static readonly CultureInfo Culture = CultureInfo.GetCultureInfo("en-US");
 
@@ -134,7 +134,7 @@ namespace BusinessRules.Antivirus
         public IObjectStore ObjectStore { get; }
 
         /// <summary>The anti-virus pre-process filters in their order: licence, address, bases, stamp.</summary>
-        public IReadOnlyList<IAntivirusTransportPreprocessFilter> AntivirusFilters { get; }
+        internal IReadOnlyList<IAntivirusTransportPreprocessFilter> AntivirusFilters { get; }
 
         public PerformanceCounterRepository<BusinessRulesAntivirusVerdict> Counters { get; }
 
@@ -163,7 +163,7 @@ namespace BusinessRules.Antivirus
         /// Builds the whole transport processor around the given anti-virus filters (and, for a
         /// test, another engine).
         /// </summary>
-        public IAntivirusTransportProcessor CreateProcessor(IEnumerable<IAntivirusTransportPreprocessFilter> antivirusFilters, IProductAntivirusScanner scanner = null)
+        internal IAntivirusTransportProcessor CreateProcessor(IEnumerable<IAntivirusTransportPreprocessFilter> antivirusFilters, IProductAntivirusScanner scanner = null)
         {
             var s = Settings;
             var header = StartSettings.InterceptorStatusHeaderName;
