@@ -66,6 +66,7 @@ namespace BusinessRules.Antivirus
         private readonly IStatisticsComponentDataSink _statistics;
         private readonly IEventLogLogger _eventLog;
         private readonly IAsyncEmailSender _email;
+        private readonly IDirectoryEntryFactory _directory = new EmptyDirectoryEntryFactory();
 
         public AntivirusStart(string settingsPath, string outputFolder = null)
         {
@@ -254,7 +255,7 @@ namespace BusinessRules.Antivirus
 
         private GroupExpandedUserScanExclusionsProviderArguments<T> Arguments<T>(T subset)
         {
-            return new GroupExpandedUserScanExclusionsProviderArguments<T>(new SubsetHolder<T>(subset), _configuration, new EmptyDirectoryEntryFactory());
+            return new GroupExpandedUserScanExclusionsProviderArguments<T>(new SubsetHolder<T>(subset), _configuration, _directory);
         }
     }
 }
