@@ -180,7 +180,7 @@ namespace BusinessRules.Antivirus
             var transportProcessor = new TransportProcessor(s,
                 new AntivirusTransportScanningLogger(new FileComponentLogger<ScanningLoggerEvents>(OutputFolder, "ScanLog"), "Antivirus", _time,
                     new CsvFileDataLogger<ScanningLoggerMessage>(OutputFolder, "scanlog.csv"), "Antivirus", _domains),
-                Counters, scanner ?? new ProductAntivirusScanner(ObjectStore), new KeywordsScanner(ObjectStore),
+                Counters, scanner ?? CreateEngine(), new KeywordsScanner(ObjectStore),
                 new KeywordsScanSettings { Timeout = s.PerformanceSettings.Timeout }, ObjectStore, _resources, _log, _eventLog, _time, TimeSpan.FromHours(1));
 
             // Choosers first, then backupers (they set WasBackuped), then the order-free handlers, notifiers last.
@@ -251,6 +251,12 @@ namespace BusinessRules.Antivirus
 
             return new AntivirusTransportProcessor(core, new ReactiveEventPublisher<InterceptorEvents>(_log), new ExecutionContextSetter(),
                 new MessageProcessingResultLogger(_log));
+        }
+
+        /// <summary>The anti-virus engine the processors scan with.</summary>
+        private IProductAntivirusScanner CreateEngine()
+        {
+            return new ProductAntivirusScanner(ObjectStore);
         }
 
         private GroupExpandedUserScanExclusionsProviderArguments<T> Arguments<T>(T subset)
