@@ -33,6 +33,10 @@ namespace Example
             {
                 case "transport" when operands.Count > 1:
                     return operands.Skip(1).Select(path => Transport(start, path)).Max();
+                case "ews-background" when operands.Count > 1:
+                    return EwsScan(start, operands[1], false);
+                case "ews-ondemand" when operands.Count > 1:
+                    return EwsScan(start, operands[1], true);
                 default:
                     return Usage();
             }
@@ -42,6 +46,8 @@ namespace Example
         {
             Console.Error.WriteLine("usage: dotnet run --project example -- COMMAND ARGUMENTS [--settings PATH] [--out DIR]");
             Console.Error.WriteLine("  transport MESSAGE.eml ...  scans each message in turn as the Exchange transport agent and writes the results into the output folder");
+            Console.Error.WriteLine("  ews-background STORE_DIR   runs one pass of the background scan over the mailboxes and public folders of the store folder");
+            Console.Error.WriteLine("  ews-ondemand STORE_DIR     runs the on-demand scan of what the settings name; both print the progress and write the store into the output folder");
             return 2;
         }
 

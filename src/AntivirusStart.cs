@@ -66,7 +66,7 @@ namespace BusinessRules.Antivirus
         private readonly IStatisticsComponentDataSink _statistics;
         private readonly IEventLogLogger _eventLog;
         private readonly IAsyncEmailSender _email;
-        private readonly IDirectoryEntryFactory _directory = new EmptyDirectoryEntryFactory();
+        private readonly IDirectoryEntryFactory _directory = new ExchangeStoreDirectoryEntryFactory();
 
         public AntivirusStart(string settingsPath, string outputFolder = null)
         {
@@ -122,6 +122,7 @@ namespace BusinessRules.Antivirus
 
             var processor = new Lazy<IAntivirusTransportProcessor>(() => CreateProcessor(AntivirusFilters));
             Transport = new AntivirusTransportProcessorLazyWrapper(() => processor.Value);
+            StartEwsScanning();
         }
 
         /// <summary>What the transport agent calls once per message.</summary>

@@ -6,4 +6,20 @@ namespace Enterprise.Common.Logging
     {
         void Log(string message);
     }
+
+    /// <summary>The support-information log as lines of the component log named "Support".</summary>
+    public sealed class FileSupportInformationLogger : ISupportInformationLogger
+    {
+        public FileSupportInformationLogger(string outputFolder)
+        {
+            _logger = new FileComponentLogger(outputFolder, "Support");
+        }
+
+        public void Log(string message)
+        {
+            _logger.WriteInformation(message);
+        }
+
+        private readonly FileComponentLogger _logger;
+    }
 }

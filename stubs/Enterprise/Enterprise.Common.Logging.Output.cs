@@ -122,9 +122,13 @@ namespace Enterprise.Common.Logging
             WriteInformation("Event " + eventType);
         }
 
+        /// <summary>Raised for each event written with a message, after it is logged.</summary>
+        public event Action<string, TEvent> Written;
+
         public void Write(string message, TEvent eventType)
         {
             WriteInformation("Event " + eventType + ": " + message);
+            Written?.Invoke(message, eventType);
         }
     }
 

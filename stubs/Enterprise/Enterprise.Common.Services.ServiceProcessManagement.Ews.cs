@@ -7,4 +7,10 @@ namespace Enterprise.Common.Services.ServiceProcessManagement
         /// <summary>True while the controller is stopping the workers (calls to them may then fail).</summary>
         bool IsShuttingDown { get; }
     }
+
+    /// <summary>The controller's state as the host sets it: shutting down once the host starts stopping.</summary>
+    public sealed class OutprocControllerState : IOutprocControllerStateProvider
+    {
+        public bool IsShuttingDown { get; set; }
+    }
 }

@@ -10,6 +10,16 @@ namespace Enterprise.Common.Threading
         void Add(Action job);
     }
 
+    /// <summary>Runs each job on a background thread of its own; a job that fails is traced and the process goes on.</summary>
+    public sealed class ThreadJobExecuter : IJobExecuter
+    {
+        public void Add(Action job)
+        {
+            new Thread(() => ExceptionHandling.CriticalExceptionSafeHandle(job,
+                exception => System.Diagnostics.Trace.TraceError("Job failed: " + exception))) { IsBackground = true }.Start();
+        }
+    }
+
     /// <summary>
     /// Hands jobs to an executer with at most a given number running at once: Add waits while that many run.
     /// Dispose waits until every added job has finished.

@@ -17,7 +17,7 @@ namespace Enterprise.Configuration
     /// <c>Save</c> and <c>Modify</c> keep the subset in memory (the file is not written); a later <c>Load</c> sees it.
     /// Each <c>Load</c> returns a new copy; <c>CreateObject</c> gives one with all defaults.
     /// </summary>
-    public sealed class JsonConfiguration : IConfigurationManager, IConfigurationLoader, global::Common.UserScanExclusion.ISubsetTypeManager
+    public sealed class JsonConfiguration : IConfigurationManager, IConfigurationLoader, global::Common.UserScanExclusion.ISubsetTypeManager, IObjectCreator
     {
         private static readonly JsonDocumentOptions DocumentOptions = new JsonDocumentOptions
         {
@@ -36,6 +36,7 @@ namespace Enterprise.Configuration
         private readonly object _lock = new object();
         private readonly JsonObject _file;
         private readonly Dictionary<Type, JsonNode> _kept = new Dictionary<Type, JsonNode>();
+        private readonly Dictionary<Type, Storage.ISubsetStorage> _storages = new Dictionary<Type, Storage.ISubsetStorage>();
 
         public JsonConfiguration(string settingsPath)
         {
@@ -53,6 +54,11 @@ namespace Enterprise.Configuration
             lock (_lock)
             {
                 var type = typeof(TSubset);
+                if (_storages.TryGetValue(type, out var storage))
+                {
+                    return (TSubset)storage.Load().Subset;
+                }
+
                 if (!_kept.TryGetValue(type, out var json))
                 {
                     json = Find(_file, type.Name);
@@ -77,6 +83,15 @@ namespace Enterprise.Configuration
                 var subset = Load<TSubset>();
                 modification(subset);
                 Save(subset);
+            }
+        }
+
+        /// <summary>From now on the storage's subset is loaded from the storage, not from the file.</summary>
+        public void Register(Storage.ISubsetStorage storage)
+        {
+            lock (_lock)
+            {
+                _storages[storage.SettingsType] = storage;
             }
         }
 

@@ -57,8 +57,19 @@ namespace Enterprise.Logging.AdvancedProtection
     }
 
     /// <summary>Remembers who started the on-demand scanning task last, so detects can be logged on that user's behalf.</summary>
-    public class ScanningTaskStartStopLoggingFacility
+    public class ScanningTaskStartStopLoggingFacility : global::Common.Logging.IScanningTaskStartStopLoggingFacility
     {
+        /// <summary>Records the account that starts the task (the scheduler's or the user's) as <see cref="LastOdsTaskStartUser"/>.</summary>
+        public void LogTaskStarted(Enterprise.Common.Scheduling.TaskStartReason taskStartReason)
+        {
+            LastOdsTaskStartUser = Environment.UserDomainName + "\\" + Environment.UserName;
+        }
+
+        /// <summary>The last start stays recorded: detects logged after the stop still name that user.</summary>
+        public void LogTaskStopped()
+        {
+        }
+
         /// <summary>The user who last started the on-demand scanning task; null until a start is recorded.</summary>
         public string LastOdsTaskStartUser { get; set; }
     }
