@@ -30,6 +30,13 @@ namespace Example
                 }
             };
 
+            // As the scheduler: a new background pass once the last one completed; one left in progress or stopped resumes.
+            if (!onDemand)
+            {
+                start.Configuration.Modify<IBackgroundScanningInformationSubset2>(subset =>
+                    subset.Status = subset.Status == EwsBackgroundScanTaskState.ScanningCompleted ? EwsBackgroundScanTaskState.Started : subset.Status);
+            }
+
             var task = onDemand ? (ITask)start.EwsOnDemandScanning : start.EwsBackgroundScanning;
             task.Execute(default(TaskStartReason));
 
