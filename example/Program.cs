@@ -33,6 +33,8 @@ namespace Example
             {
                 case "transport" when operands.Count > 1:
                     return operands.Skip(1).Select(path => Transport(start, path)).Max();
+                case "update-bases" or "schedule":
+                    return Scheduler(start, operands);
                 default:
                     return Usage();
             }
@@ -42,6 +44,8 @@ namespace Example
         {
             Console.Error.WriteLine("usage: dotnet run --project example -- COMMAND ARGUMENTS [--settings PATH] [--out DIR]");
             Console.Error.WriteLine("  transport MESSAGE.eml ...  scans each message in turn as the Exchange transport agent and writes the results into the output folder");
+            Console.Error.WriteLine("  update-bases DATE          runs the scheduler's update task with bases issued on DATE (UTC), prints the stored bases date and VSAPI version");
+            Console.Error.WriteLine("  schedule                   prints the next run of the background scanning schedule");
             return 2;
         }
 

@@ -364,8 +364,9 @@ namespace BusinessRules.Antivirus
             /// <returns>Scan result with calculated verdict</returns>
             public ScanResultWithVerdict ScanWithPerformanceCounters(IProductAntivirusScanner scanner, Guid objectId, string objectName, Guid modifiedCopy, IAttachmentFilteringRule2[] attachmentFilteringRules, bool isAntivirusScanningEnabled)
             {
-                // Any non-critical failure becomes an Error verdict with an empty result and still
-                // increments the Error counter. Critical exceptions are rethrown.
+                // Any non-critical failure becomes an Error verdict with an error record for the
+                // object (so the error action applies) and still increments the Error counter.
+                // Critical exceptions are rethrown.
                 try
                 {
                     var objDescriptor = ScanObjectDescriptor.CreateMavObjectDescriptor(objectId, objectName);
@@ -394,7 +395,7 @@ namespace BusinessRules.Antivirus
                     {
                         _performanceCounterRepository[BusinessRulesAntivirusVerdict.Error].Increment();
 
-                        return new ScanResultWithVerdict(new AntivirusScannerResult(Enumerable.Empty<ObjectProcessingInfo>()), BusinessRulesAntivirusVerdict.Error);
+                        return new ScanResultWithVerdict(new AntivirusScannerResult(new[] { new ObjectProcessingInfo(objectName) { IsErrorOccurred = true } }), BusinessRulesAntivirusVerdict.Error);
                     }
 
                     throw;

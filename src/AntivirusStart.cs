@@ -122,6 +122,11 @@ namespace BusinessRules.Antivirus
 
             var processor = new Lazy<IAntivirusTransportProcessor>(() => CreateProcessor(AntivirusFilters));
             Transport = new AntivirusTransportProcessorLazyWrapper(() => processor.Value);
+
+            KeepConfigurationChanges();
+            BasesUpdate = CreateBasesUpdate();
+            UpdateTask = CreateUpdateTask(BasesUpdate);
+            BackgroundScanningSchedule = CreateBackgroundScanningSchedule();
         }
 
         /// <summary>What the transport agent calls once per message.</summary>
@@ -256,7 +261,10 @@ namespace BusinessRules.Antivirus
         /// <summary>The anti-virus engine the processors scan with.</summary>
         private IProductAntivirusScanner CreateEngine()
         {
-            return new ProductAntivirusScanner(ObjectStore);
+            var engine = new ProductAntivirusScanner(ObjectStore);
+            var emulater = CreateScannerProblemsEmulater();
+            return emulater == null ? engine
+                : new AntivirusScannerProblemsEmulatingWrapper(engine, new FileComponentLogger<MessageProcessorEvents>(OutputFolder, "Engine"), emulater);
         }
 
         private GroupExpandedUserScanExclusionsProviderArguments<T> Arguments<T>(T subset)

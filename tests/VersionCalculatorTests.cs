@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using BusinessRules.Antivirus.VersionProcessor;
 using Xunit;
 
@@ -6,14 +7,21 @@ namespace BusinessRules.Antivirus.Tests
 {
     public class VersionCalculatorTests
     {
-        [Fact]
-        public void Version_counts_hours_since_2013_and_is_1_without_a_later_date()
+        [Theory]
+        [InlineData(null, 1u)]
+        [InlineData("2012-06-01T00:00:00Z", 1u)]
+        [InlineData("2013-01-01T00:00:00Z", 1u)]
+        [InlineData("2013-01-02T00:00:00Z", 24u)]
+        // 65535 hours after the base date wraps round to 0.
+        [InlineData("2020-06-23T15:00:00Z", 0u)]
+        // The version a functional licence gives the bases of 2026-12-10 (the licence stand-in never is one).
+        [InlineData("2026-12-10T00:00:00Z", 56649u)]
+        public void Version_counts_hours_since_2013_and_is_1_without_a_later_date(string issueDate, uint version)
         {
-            Assert.Equal(1u, VersionCalculator.CalculateVersion(null));
-            Assert.Equal(1u, VersionCalculator.CalculateVersion(new DateTime(2012, 6, 1, 0, 0, 0, DateTimeKind.Utc)));
-            Assert.Equal(24u, VersionCalculator.CalculateVersion(new DateTime(2013, 1, 2, 0, 0, 0, DateTimeKind.Utc)));
-            // 65535 hours after the base date wraps round to 0.
-            Assert.Equal(0u, VersionCalculator.CalculateVersion(new DateTime(2013, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddHours(65535)));
+            var date = issueDate == null ? (DateTime?)null
+                : DateTime.Parse(issueDate, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
+
+            Assert.Equal(version, VersionCalculator.CalculateVersion(date));
         }
 
         [Fact]

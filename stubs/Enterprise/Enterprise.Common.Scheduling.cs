@@ -1,6 +1,8 @@
 // Stand-in for the namespace Enterprise.Common.Scheduling of the maker's general utility library.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using Configuration.SecurityForExchange.Scheduling.Subsets;
 using Enterprise.Common.Scheduling.NextTimeCalculators;
 using Enterprise.Scheduling.Configuration;
 
@@ -9,6 +11,9 @@ namespace Enterprise.Common.Scheduling
     /// <summary>Why the scheduler started a task.</summary>
     public enum TaskStartReason
     {
+        Scheduled,
+
+        Manual
     }
 
     /// <summary>Base of the providers that give the scheduler its task schedules.</summary>
@@ -36,25 +41,30 @@ namespace Enterprise.Common.Scheduling
         }
 
         /// <summary>
-        /// Wraps the schedule settings (every day, selected days, monthly) into the calculator
-        /// the scheduler asks for the next run time.
+        /// The next run (local time) of each scheduled task after the current time; a schedule that
+        /// never runs again gives none.
         /// </summary>
-        protected INextTimeCalculator CreateNextTimeCalculator<TSchedule>(TSchedule schedule)
+        public IReadOnlyList<(string TaskId, DateTime Time)> GetNextRunTimes()
         {
-            return new ScheduleNextTimeCalculator<TSchedule>(schedule, _currentTimeProvider);
+            var now = _currentTimeProvider.GetCurrentLocalTime();
+            return _schedules.Select(schedule => (schedule.TaskId, Time: schedule.NextTimeCalculator.GetNextTime(now)))
+                .Where(run => run.Time != null).Select(run => (run.TaskId, run.Time.Value)).ToArray();
         }
 
-        private sealed class ScheduleNextTimeCalculator<TSchedule> : INextTimeCalculator
+        /// <summary>The calculator the scheduler asks for the next run time of an every-day schedule.</summary>
+        protected INextTimeCalculator CreateNextTimeCalculator(IEveryDaySchedule schedule)
         {
-            public ScheduleNextTimeCalculator(TSchedule schedule, ICurrentTimeProvider currentTimeProvider)
-            {
-                Schedule = schedule;
-                CurrentTimeProvider = currentTimeProvider;
-            }
+            return new EveryDayNextTimeCalculator(schedule);
+        }
 
-            public TSchedule Schedule { get; }
+        protected INextTimeCalculator CreateNextTimeCalculator(ISelectedDaysSchedule schedule)
+        {
+            return new SelectedDaysNextTimeCalculator(schedule);
+        }
 
-            public ICurrentTimeProvider CurrentTimeProvider { get; }
+        protected INextTimeCalculator CreateNextTimeCalculator(IMonthlySchedule schedule)
+        {
+            return new MonthlyNextTimeCalculator(schedule);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Enterprise.Configuration
     /// Settings subsets by interface over a JSON file: <c>Load&lt;T&gt;()</c> gives a proxy implementing T over the
     /// object found under the key <c>typeof(T).Name</c> (a missing key or property gives the defaults).
     /// <c>Save</c> and <c>Modify</c> keep the subset in memory (the file is not written); a later <c>Load</c> sees it.
+    /// After <c>KeepChangesIn</c> the kept subsets are also written to that file and read back from it by a later run.
     /// Each <c>Load</c> returns a new copy; <c>CreateObject</c> gives one with all defaults.
     /// </summary>
     public sealed class JsonConfiguration : IConfigurationManager, IConfigurationLoader, global::Common.UserScanExclusion.ISubsetTypeManager
@@ -35,7 +36,8 @@ namespace Enterprise.Configuration
 
         private readonly object _lock = new object();
         private readonly JsonObject _file;
-        private readonly Dictionary<Type, JsonNode> _kept = new Dictionary<Type, JsonNode>();
+        private JsonObject _kept = new JsonObject();
+        private string _keptPath;
 
         public JsonConfiguration(string settingsPath)
         {
@@ -53,7 +55,7 @@ namespace Enterprise.Configuration
             lock (_lock)
             {
                 var type = typeof(TSubset);
-                if (!_kept.TryGetValue(type, out var json))
+                if (!_kept.TryGetPropertyValue(type.Name, out var json))
                 {
                     json = Find(_file, type.Name);
                 }
@@ -66,7 +68,11 @@ namespace Enterprise.Configuration
         {
             lock (_lock)
             {
-                _kept[typeof(TSubset)] = SubsetProxy.ToJson(subset, typeof(TSubset));
+                _kept[typeof(TSubset).Name] = SubsetProxy.ToJson(subset, typeof(TSubset));
+                if (_keptPath != null)
+                {
+                    File.WriteAllText(_keptPath, _kept.ToJsonString(new JsonSerializerOptions(SerializerOptions) { WriteIndented = true }));
+                }
             }
         }
 
@@ -77,6 +83,19 @@ namespace Enterprise.Configuration
                 var subset = Load<TSubset>();
                 modification(subset);
                 Save(subset);
+            }
+        }
+
+        /// <summary>Keeps the saved subsets in the file from now on, starting from those a previous run kept there.</summary>
+        public void KeepChangesIn(string path)
+        {
+            lock (_lock)
+            {
+                _keptPath = path;
+                if (File.Exists(path))
+                {
+                    _kept = (JsonObject)JsonNode.Parse(File.ReadAllText(path), documentOptions: DocumentOptions);
+                }
             }
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for the anti-virus engine service of the namespace Enterprise.Scanning.Antivirus (finds the EICAR test string, applies content filtering rules).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -87,7 +86,6 @@ namespace Enterprise.Scanning.Antivirus
 
             private readonly AntivirusScanningParameters _parameters;
             private readonly ContentFilteringPerRuleParameters[] _rules;
-            private readonly Stopwatch _stopwatch = Stopwatch.StartNew();
             private bool _timedOut;
 
             public ScanRun(AntivirusScanningParameters parameters, ContentFilteringParameters contentFilteringParameters)
@@ -186,7 +184,7 @@ namespace Enterprise.Scanning.Antivirus
                 }
 
                 var info = new ObjectProcessingInfo(objectName);
-                if (_parameters.Timeout > TimeSpan.Zero && _stopwatch.Elapsed > _parameters.Timeout)
+                if (_parameters.Timeout > TimeSpan.Zero && _parameters.Elapsed > _parameters.Timeout)
                 {
                     _timedOut = true;
                     info.IsTimedOut = true;

@@ -1,6 +1,7 @@
 // Stand-in for the namespace Enterprise.Scanning.Antivirus of an outside library (the anti-virus engine contract and its helpers).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -67,6 +68,14 @@ namespace Enterprise.Scanning.Antivirus
         public bool UdsEnabled { get; }
 
         public string[] FileMasksToExclude { get; }
+
+        /// <summary>Time since the scan was asked for: the timeout counts from then, so a wait before the engine runs counts too.</summary>
+        public TimeSpan Elapsed
+        {
+            get { return _asked.Elapsed; }
+        }
+
+        private readonly Stopwatch _asked = Stopwatch.StartNew();
     }
 
     /// <summary>Content filtering (attachment filtering) rules the engine applies in the same pass.</summary>
