@@ -74,6 +74,7 @@ namespace BusinessRules.Antivirus
             StartSettings = _configuration.Load<IAntivirusStartSettings>();
             OutputFolder = Path.GetFullPath(outputFolder ?? StartSettings.OutputFolder);
             Directory.CreateDirectory(OutputFolder);
+            KeepConfigurationChanges();
 
             _domains = new AcceptedDomainsProvider(StartSettings.AcceptedDomains);
             _log = new FileComponentLogger(OutputFolder, "Transport");
@@ -123,7 +124,6 @@ namespace BusinessRules.Antivirus
             var processor = new Lazy<IAntivirusTransportProcessor>(() => CreateProcessor(AntivirusFilters));
             Transport = new AntivirusTransportProcessorLazyWrapper(() => processor.Value);
 
-            KeepConfigurationChanges();
             BasesUpdate = CreateBasesUpdate();
             UpdateTask = CreateUpdateTask(BasesUpdate);
             BackgroundScanningSchedule = CreateBackgroundScanningSchedule();

@@ -284,7 +284,7 @@ namespace BusinessRules.Antivirus.Tests
             };
         }
 
-        /// <summary>An engine that gives the same result for every object (the real stand-in cannot fail or time out on demand).</summary>
+        /// <summary>An engine that gives the same result for every object.</summary>
         private sealed class FixedScanner : IProductAntivirusScanner
         {
             private readonly ObjectProcessingInfo _info;
