@@ -33,6 +33,8 @@ namespace Example
             {
                 case "transport" when operands.Count > 1:
                     return operands.Skip(1).Select(path => Transport(start, path)).Max();
+                case "vsapi" when operands.Count > 1:
+                    return Vsapi(start, operands[1]);
                 default:
                     return Usage();
             }
@@ -42,6 +44,7 @@ namespace Example
         {
             Console.Error.WriteLine("usage: dotnet run --project example -- COMMAND ARGUMENTS [--settings PATH] [--out DIR]");
             Console.Error.WriteLine("  transport MESSAGE.eml ...  scans each message in turn as the Exchange transport agent and writes the results into the output folder");
+            Console.Error.WriteLine("  vsapi MESSAGE.eml          hands each part of the message to mailbox scanning as the Exchange store and writes the rebuilt message into the output folder");
             return 2;
         }
 

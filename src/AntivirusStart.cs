@@ -122,6 +122,8 @@ namespace BusinessRules.Antivirus
 
             var processor = new Lazy<IAntivirusTransportProcessor>(() => CreateProcessor(AntivirusFilters));
             Transport = new AntivirusTransportProcessorLazyWrapper(() => processor.Value);
+
+            StartVsapi();
         }
 
         /// <summary>What the transport agent calls once per message.</summary>
@@ -158,6 +160,11 @@ namespace BusinessRules.Antivirus
                 Arguments(Settings.TransportAttachmentFilteringSettings)).Load().Subset;
             Settings.BulkMessagesFilteringSenderScanExclusions = (IGroupExpandedBulkMessagesFilteringExclusions)new GroupExpandedBulkMessagesFilteringSettingsProvider(
                 Arguments(Settings.BulkMessagesFilteringSettings)).Load().Subset;
+            if (MailboxSettings != null)
+            {
+                MailboxSettings.ExcludedEmailAddressesSettings = (IGroupExpandedAntivirusUserScanExclusions)new GroupExpandedAntivirusUserScanExclusionsSubsetProvider(
+                    Arguments(MailboxSettings.ExclusionSettings)).Load().Subset;
+            }
         }
 
         /// <summary>

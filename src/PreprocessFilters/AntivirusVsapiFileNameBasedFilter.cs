@@ -39,8 +39,8 @@ namespace BusinessRules.Antivirus.PreprocessFilters
 
         protected override bool MustMessageBeSkipped(IVsapiMessage message)
         {
-            // Only whole-message parts are matched by file name. Attachments and other part types
-            // are never skipped here.
+            // Only file parts (Message is the other name of Attachment) are matched by file name;
+            // bodies are never skipped here.
             return message.PartType == MessagePartType.Message && _wildcardMatcher.IsMatched(message.FileName);
         }
 

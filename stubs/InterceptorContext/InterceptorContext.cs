@@ -143,8 +143,8 @@ namespace InterceptorContext
         /// <summary>Alias of Body: EWS scanning marks a message body MsgBody, the handlers test for Body.</summary>
         MsgBody = Body,
         Attachment = 1,
-        /// <summary>A whole message (stored as one part), matched by file name.</summary>
-        Message = 2
+        /// <summary>Alias of Attachment: the file-name filter tests for Message, the store and EWS mark file parts Attachment.</summary>
+        Message = Attachment
     }
 
     /// <summary>Which interceptor handed the message in.</summary>
