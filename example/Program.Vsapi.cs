@@ -18,6 +18,7 @@ namespace Example
         {
             var message = MimeMessage.Load(path);
             var deleted = false;
+            var changed = false;
             foreach (var part in Parts(message))
             {
                 var properties = CreateVsapiProperties(start, message, part);
@@ -40,6 +41,7 @@ namespace Example
                                   + (changes.DeletedAttachments.Length > 0 ? ", deleted: " + string.Join(", ", changes.DeletedAttachments) : string.Empty));
 
                 deleted |= result.ProcessResult.Action == FilterAction.DeleteMessage;
+                changed |= changes.UpdateContent || changes.RemoveAttachment;
                 if (changes.UpdateContent)
                 {
                     Replace(message, part, changes, Stored(start, contentId));
@@ -58,7 +60,7 @@ namespace Example
 
             var output = Path.Combine(start.OutputFolder, Path.GetFileNameWithoutExtension(path) + ".vsapi.eml");
             message.WriteTo(output);
-            Console.WriteLine("written: " + output);
+            Console.WriteLine("written: " + output + (changed ? string.Empty : " (message unchanged)"));
             return 0;
         }
 

@@ -27,7 +27,6 @@ using Enterprise.Configuration.Subsets.Updates;
 using Enterprise.Logging.AdvancedProtection;
 using Enterprise.Notifications.Notifiers;
 using Enterprise.Scanning.Antivirus;
-using Enterprise.Statistics.Schema;
 using InterceptorContext;
 using Kse.Ksc.Integration.Interfaces;
 
@@ -106,13 +105,14 @@ namespace BusinessRules.Antivirus
                     new CsvFileDataLogger<ScanningLoggerMessage>(OutputFolder, "scanlog.csv"), "Mailbox", _domains),
                 Counters, scanner ?? CreateEngine(), ObjectStore, _resources, scanner ?? CreateEngine());
 
-            // The chooser first: the replacer, the backuper and the detect log read what it sets; notifiers last.
+            // The chooser first: the backuper, the replacer and the detect log read what it sets. The backuper
+            // before the replacer, which renames the part; notifiers last.
             vsapiProcessor.MessageScannedByAntivirus += new VsapiBusinessRuleActionsChooser(s).OnVsapiMessagePartScanned;
+            vsapiProcessor.MessageScannedByAntivirus += new VsapiMessageBackuper(new BackuperParameters(ObjectStore, _time, new FolderQuarantineBackupService(OutputFolder), _log),
+                s, _resources, _directory, _log).OnMessageScanned;
             vsapiProcessor.MessageScannedByAntivirus += new VsapiMessageContentReplacer(_resources, () => entities,
                 () => new VsapiBodyContentFactory(new NoticeResources(_resources, notices.BodyNoticeTemplate)),
                 () => new VsapiAttachmentContentFactory(notices.AttachmentNoticeMimeType, new NoticeResources(_resources, notices.AttachmentNoticeTemplate))).OnMessageScanned;
-            vsapiProcessor.MessageScannedByAntivirus += new VsapiMessageBackuper(new BackuperParameters(ObjectStore, _time, new FolderQuarantineBackupService(OutputFolder), _log),
-                s, _resources, _directory, _log).OnMessageScanned;
             vsapiProcessor.MessageScannedByAntivirus += new StatisticsWriter(AntivirusStatisticsElementSource.Mailbox, _statistics, server).OnMessageScanned;
             vsapiProcessor.MessageScannedByAntivirus += new AntivirusEngineLogger<IVsapiMessage, IVsapiMessageScanContext>(
                 new FileComponentLogger<AntivirusEngineLoggerEvents>(OutputFolder, "Engine"), _resources,

@@ -45,7 +45,7 @@ namespace BusinessRules.Antivirus.Tests
 
             var files = Directory.GetFiles(_start.OutputFolder, "*", SearchOption.AllDirectories).Select(Path.GetFileName).ToArray();
             Assert.Contains(files, name => name.StartsWith("notification-") && name.EndsWith(".eml"));
-            Assert.Contains(files, name => name.EndsWith(".metadata.txt"));
+            Assert.Contains(files, name => name.EndsWith("-eicar.com.metadata.txt"));
             Assert.Contains("Mailbox,EXCHANGE01,Infected", File.ReadAllText(Path.Combine(_start.OutputFolder, "statistics.csv")));
         }
 
