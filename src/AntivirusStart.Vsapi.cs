@@ -112,7 +112,7 @@ namespace BusinessRules.Antivirus
                 s, _resources, _directory, _log).OnMessageScanned;
             vsapiProcessor.MessageScannedByAntivirus += new VsapiMessageContentReplacer(_resources, () => entities,
                 () => new VsapiBodyContentFactory(new NoticeResources(_resources, notices.BodyNoticeTemplate)),
-                () => new VsapiAttachmentContentFactory(notices.AttachmentNoticeMimeType, new NoticeResources(_resources, notices.AttachmentNoticeTemplate))).OnMessageScanned;
+                () => new VsapiAttachmentContentFactory(notices.AttachmentNoticeMimeType ?? "text/plain", new NoticeResources(_resources, notices.AttachmentNoticeTemplate))).OnMessageScanned;
             vsapiProcessor.MessageScannedByAntivirus += new StatisticsWriter(AntivirusStatisticsElementSource.Mailbox, _statistics, server).OnMessageScanned;
             vsapiProcessor.MessageScannedByAntivirus += new AntivirusEngineLogger<IVsapiMessage, IVsapiMessageScanContext>(
                 new FileComponentLogger<AntivirusEngineLoggerEvents>(OutputFolder, "Engine"), _resources,

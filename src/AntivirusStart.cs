@@ -149,7 +149,7 @@ namespace BusinessRules.Antivirus
         }
 
         /// <summary>
-        /// Fills the group-expanded address lists of <see cref="Settings"/> from the configured ones;
+        /// Fills the group-expanded address lists of <see cref="Settings"/> and <see cref="MailboxSettings"/> from the configured ones;
         /// call it again after changing those.
         /// </summary>
         public void ExpandAddressLists()
