@@ -35,6 +35,8 @@ namespace Example
                     return operands.Skip(1).Select(path => Transport(start, path)).Max();
                 case "update-bases" or "schedule":
                     return Scheduler(start, operands);
+                case "vsapi" when operands.Count > 1:
+                    return Vsapi(start, operands[1]);
                 default:
                     return Usage();
             }
@@ -46,6 +48,7 @@ namespace Example
             Console.Error.WriteLine("  transport MESSAGE.eml ...  scans each message in turn as the Exchange transport agent and writes the results into the output folder");
             Console.Error.WriteLine("  update-bases DATE          runs the scheduler's update task with bases issued on DATE (UTC), prints the stored bases date and VSAPI version");
             Console.Error.WriteLine("  schedule                   prints the next run of the background scanning schedule");
+            Console.Error.WriteLine("  vsapi MESSAGE.eml          hands each part of the message to mailbox scanning as the Exchange store and writes the rebuilt message into the output folder");
             return 2;
         }
 

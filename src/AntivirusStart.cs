@@ -124,6 +124,7 @@ namespace BusinessRules.Antivirus
             var processor = new Lazy<IAntivirusTransportProcessor>(() => CreateProcessor(AntivirusFilters));
             Transport = new AntivirusTransportProcessorLazyWrapper(() => processor.Value);
 
+            StartVsapi();
             BasesUpdate = CreateBasesUpdate();
             UpdateTask = CreateUpdateTask(BasesUpdate);
             BackgroundScanningSchedule = CreateBackgroundScanningSchedule();
@@ -152,7 +153,7 @@ namespace BusinessRules.Antivirus
         }
 
         /// <summary>
-        /// Fills the group-expanded address lists of <see cref="Settings"/> from the configured ones;
+        /// Fills the group-expanded address lists of <see cref="Settings"/> and <see cref="MailboxSettings"/> from the configured ones;
         /// call it again after changing those.
         /// </summary>
         public void ExpandAddressLists()
@@ -163,6 +164,11 @@ namespace BusinessRules.Antivirus
                 Arguments(Settings.TransportAttachmentFilteringSettings)).Load().Subset;
             Settings.BulkMessagesFilteringSenderScanExclusions = (IGroupExpandedBulkMessagesFilteringExclusions)new GroupExpandedBulkMessagesFilteringSettingsProvider(
                 Arguments(Settings.BulkMessagesFilteringSettings)).Load().Subset;
+            if (MailboxSettings != null)
+            {
+                MailboxSettings.ExcludedEmailAddressesSettings = (IGroupExpandedAntivirusUserScanExclusions)new GroupExpandedAntivirusUserScanExclusionsSubsetProvider(
+                    Arguments(MailboxSettings.ExclusionSettings)).Load().Subset;
+            }
         }
 
         /// <summary>
