@@ -15,7 +15,6 @@ using Enterprise.Common.Patterns.ObjectsPooling;
 using Enterprise.Common.Services.ServiceProcessManagement;
 using Enterprise.Common.Threading;
 using Enterprise.Logging;
-using Enterprise.Logging.AdvancedProtection;
 
 namespace BusinessRules.Antivirus
 {
@@ -29,9 +28,6 @@ namespace BusinessRules.Antivirus
     {
         /// <summary>The pooled clients of the tasks manager: one per scanning task.</summary>
         private const int TasksManagerClientsCount = 2;
-
-        /// <summary>Who started a scanning task last; the VSAPI detect log names that user.</summary>
-        private readonly ScanningTaskStartStopLoggingFacility _scanningTaskStartStop = new ScanningTaskStartStopLoggingFacility();
 
         private IComponentLogger _ewsLog;
         private IEwsServiceAddressProvider _ewsAddress;
@@ -133,7 +129,7 @@ namespace BusinessRules.Antivirus
         private EwsScanningTaskParameters TaskParameters(IMailboxScanningTasksManager manager, string taskName)
         {
             return new EwsScanningTaskParameters(manager, _ewsLog, EwsScanProgress, EwsScanEvents, _configuration, _time, false,
-                _scanningTaskStartStop, new EventLogScanningTaskEventsLogger(_eventLog, taskName), _ewsAddress, _ewsScanningLogger, _publicFolders);
+                ScanningTaskLogging, new EventLogScanningTaskEventsLogger(_eventLog, taskName), _ewsAddress, _ewsScanningLogger, _publicFolders);
         }
     }
 }

@@ -74,6 +74,7 @@ namespace BusinessRules.Antivirus
             StartSettings = _configuration.Load<IAntivirusStartSettings>();
             OutputFolder = Path.GetFullPath(outputFolder ?? StartSettings.OutputFolder);
             Directory.CreateDirectory(OutputFolder);
+            KeepConfigurationChanges();
 
             _domains = new AcceptedDomainsProvider(StartSettings.AcceptedDomains);
             _log = new FileComponentLogger(OutputFolder, "Transport");
@@ -122,7 +123,13 @@ namespace BusinessRules.Antivirus
 
             var processor = new Lazy<IAntivirusTransportProcessor>(() => CreateProcessor(AntivirusFilters));
             Transport = new AntivirusTransportProcessorLazyWrapper(() => processor.Value);
+
+            StartVsapi();
+            BasesUpdate = CreateBasesUpdate();
+            UpdateTask = CreateUpdateTask(BasesUpdate);
+            BackgroundScanningSchedule = CreateBackgroundScanningSchedule();
             StartEwsScanning();
+            (EwsBackgroundScanning, EwsOnDemandScanning, MailboxScanningTasks, MailboxScanningTasksPool) = CreateEwsScanning(Vsapi);
         }
 
         /// <summary>What the transport agent calls once per message.</summary>
@@ -148,7 +155,7 @@ namespace BusinessRules.Antivirus
         }
 
         /// <summary>
-        /// Fills the group-expanded address lists of <see cref="Settings"/> from the configured ones;
+        /// Fills the group-expanded address lists of <see cref="Settings"/> and <see cref="MailboxSettings"/> from the configured ones;
         /// call it again after changing those.
         /// </summary>
         public void ExpandAddressLists()
@@ -159,6 +166,11 @@ namespace BusinessRules.Antivirus
                 Arguments(Settings.TransportAttachmentFilteringSettings)).Load().Subset;
             Settings.BulkMessagesFilteringSenderScanExclusions = (IGroupExpandedBulkMessagesFilteringExclusions)new GroupExpandedBulkMessagesFilteringSettingsProvider(
                 Arguments(Settings.BulkMessagesFilteringSettings)).Load().Subset;
+            if (MailboxSettings != null)
+            {
+                MailboxSettings.ExcludedEmailAddressesSettings = (IGroupExpandedAntivirusUserScanExclusions)new GroupExpandedAntivirusUserScanExclusionsSubsetProvider(
+                    Arguments(MailboxSettings.ExclusionSettings)).Load().Subset;
+            }
         }
 
         /// <summary>
@@ -257,7 +269,10 @@ namespace BusinessRules.Antivirus
         /// <summary>The anti-virus engine the processors scan with.</summary>
         private IProductAntivirusScanner CreateEngine()
         {
-            return new ProductAntivirusScanner(ObjectStore);
+            var engine = new ProductAntivirusScanner(ObjectStore);
+            var emulater = CreateScannerProblemsEmulater();
+            return emulater == null ? engine
+                : new AntivirusScannerProblemsEmulatingWrapper(engine, new FileComponentLogger<MessageProcessorEvents>(OutputFolder, "Engine"), emulater);
         }
 
         private GroupExpandedUserScanExclusionsProviderArguments<T> Arguments<T>(T subset)
