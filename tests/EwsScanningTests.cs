@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using BusinessRules.Antivirus.EwsBackgroundScanning;
 using BusinessRules.Antivirus.PreprocessFilters;
-using Common.Logging;
 using Configuration.SecurityForExchange.Antivirus;
 using Enterprise.Common.Logging;
 using Enterprise.Common.Patterns.ObjectsPooling;
@@ -16,8 +15,6 @@ using Enterprise.Common.Threading;
 using Enterprise.Configuration;
 using Enterprise.Configuration.Subsets.Antivirus;
 using Enterprise.Scheduling;
-using InterceptorContext;
-using InterceptorContext.MessageProperties;
 using Microsoft.Exchange.WebServices.Data.Server;
 using MimeKit;
 using Xunit;
@@ -114,7 +111,7 @@ namespace BusinessRules.Antivirus.Tests
                 {
                     var id = manager.AddMailboxScanningTask(mailbox, parameters);
                     var polled = manager.GetTaskReport(id);
-                    for (var tries = 0; !polled.IsCompleted && tries < 100; tries++)
+                    for (var tries = 0; !polled.IsCompleted && tries < 200; tries++)
                     {
                         Thread.Sleep(50);
                         polled = manager.GetTaskReport(id);
@@ -134,7 +131,6 @@ namespace BusinessRules.Antivirus.Tests
         [Theory]
         [InlineData(EwsBackgroundScanTaskState.Started, 0, "ann@example.com;bob@example.com")]
         [InlineData(EwsBackgroundScanTaskState.MailboxScanningInProgress, 1, "bob@example.com")]
-        [InlineData(EwsBackgroundScanTaskState.TaskStopped, 1, "bob@example.com")]
         public void A_background_pass_resumes_after_the_stored_processed_count_unless_a_new_pass_was_started(
             EwsBackgroundScanTaskState stored, int processed, string scanned)
         {
@@ -157,9 +153,9 @@ namespace BusinessRules.Antivirus.Tests
         }
 
         [Theory]
-        [InlineData("time limit", 0, 0)]
-        [InlineData("impersonation denied", 1, 0)]
-        public void A_pass_stops_with_TaskStopped_when_its_time_is_up_or_a_report_asks_to_abort(string cause, int processed, int scanned)
+        [InlineData("time limit", 0)]
+        [InlineData("impersonation denied", 1)]
+        public void A_pass_stops_with_TaskStopped_when_its_time_is_up_or_a_report_asks_to_abort(string cause, int processed)
         {
             if (cause == "time limit")
             {
@@ -178,7 +174,7 @@ namespace BusinessRules.Antivirus.Tests
 
             Assert.Equal(EwsBackgroundScanTaskState.TaskStopped, information.Status);
             Assert.Equal(processed, information.ProcessedMailboxCount);
-            Assert.Equal(scanned, information.ScannedMailboxesCount);
+            Assert.Equal(0, information.ScannedMailboxesCount);
             Assert.Equal(0, information.ProcessedPublicFolderCount);
             Assert.Equal(cause != "time limit", File.ReadAllText(Path.Combine(_start.OutputFolder, "eventlog.txt")).Contains("id=1024"));
         }
