@@ -57,11 +57,7 @@ namespace BusinessRules.Antivirus
             {
                 MailboxActionSettings = _configuration.Load<IMailboxAntivirusActionSettings>(),
                 ExclusionSettings = _configuration.Load<IAntivirusExclusionSettings3>(),
-                PerformanceSettings = new AntivirusPerformanceSettings
-                {
-                    Timeout = TimeSpan.FromSeconds(StartSettings.ScanTimeoutSeconds),
-                    SkipRepeatedScanning = StartSettings.SkipRepeatedScanning
-                },
+                PerformanceSettings = Settings.PerformanceSettings,
                 UpdateStatus = _configuration.Load<IAntivirusUpdateStatusSubset>(),
                 KsnCloudSettingsSubset = _configuration.Load<IKsnCloudSettingsSubset4>(),
                 CommonSettings = _configuration.Load<ICommonAntivirusSettings2>(),

@@ -24,9 +24,6 @@ namespace BusinessRules.Antivirus.Tests
     /// <summary>EWS background (J7) and on-demand (J8) scanning and the tasks manager (J9), through the start's own classes.</summary>
     public class EwsScanningTests
     {
-        // The EICAR test string, put together here so that no file of the repository holds it whole.
-        private static readonly string Eicar = "X5O!P%@AP[4\\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-" + "TEST-FILE!$H+H*";
-
         private readonly AntivirusStart _start;
         private readonly ExchangeStore _store = new ExchangeStore();
         private readonly StoreMailbox _ann;
@@ -51,7 +48,7 @@ namespace BusinessRules.Antivirus.Tests
         public void Behind_the_licence_check_a_background_pass_replaces_an_eicar_attachment_or_deletes_its_message_as_the_settings_say(AntivirusAction infected)
         {
             _start.MailboxSettings.MailboxActionSettings.Infected = infected;
-            var invoice = _ann.Inbox.AddItem(Item("Invoice", "See the attachment.", Eicar));
+            var invoice = _ann.Inbox.AddItem(Item("Invoice", "See the attachment.", Messages.Eicar));
             _store.PublicFolderRoot.GetOrAddFolder("Empty");
 
             var information = Scan(_start.CreateEwsScanning(BehindLicence()).Background);
@@ -76,8 +73,8 @@ namespace BusinessRules.Antivirus.Tests
         [Fact]
         public void Behind_the_licence_check_on_demand_scans_only_what_the_settings_name_and_logs_and_skips_an_unknown_mailbox_guid()
         {
-            var annInvoice = _ann.Inbox.AddItem(Item("Invoice", "See the attachment.", Eicar));
-            var bobInvoice = _bob.Inbox.AddItem(Item("Invoice", "See the attachment.", Eicar));
+            var annInvoice = _ann.Inbox.AddItem(Item("Invoice", "See the attachment.", Messages.Eicar));
+            var bobInvoice = _bob.Inbox.AddItem(Item("Invoice", "See the attachment.", Messages.Eicar));
             Configuration.Modify<IOnDemandMailboxScanningSubset>(subset => subset.ObjectsToScan = new List<IOnDemandMailboxScanningObject>
             {
                 OnDemandObject(true, _ann.Guid, "ann@example.com", null),

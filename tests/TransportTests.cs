@@ -22,9 +22,6 @@ namespace BusinessRules.Antivirus.Tests
     /// <summary>Transport scanning (J1) and the pre-process filters (J2), through the start's own classes.</summary>
     public class TransportTests
     {
-        // The EICAR test string, put together here so that no file of the repository holds it whole.
-        private static readonly string Eicar = "X5O!P%@AP[4\\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-" + "TEST-FILE!$H+H*";
-
         private readonly AntivirusStart _start;
         private Guid _contentId;
 
@@ -39,7 +36,7 @@ namespace BusinessRules.Antivirus.Tests
         {
             var processor = BehindLicence();
 
-            var result = Process(processor, Message(Eicar));
+            var result = Process(processor, Message(Messages.Eicar));
 
             var changes = result.ModifiedProperties;
             Assert.Equal(FilterAction.Pass, result.ProcessResult.Action);
@@ -60,13 +57,13 @@ namespace BusinessRules.Antivirus.Tests
             Assert.Contains("Gateway,EXCHANGE01,Infected", File.ReadAllText(Path.Combine(_start.OutputFolder, "statistics.csv")));
 
             _start.Settings.TransportActionSettings.Infected = AntivirusAction.Delete;
-            Assert.Equal(FilterAction.DeleteMessage, Process(processor, Message(Eicar)).ProcessResult.Action);
+            Assert.Equal(FilterAction.DeleteMessage, Process(processor, Message(Messages.Eicar)).ProcessResult.Action);
         }
 
         [Fact]
         public void Through_the_start_the_licence_filter_skips_the_scan_and_says_the_key_is_invalid()
         {
-            var result = Process(_start.Transport, Message(Eicar));
+            var result = Process(_start.Transport, Message(Messages.Eicar));
 
             Assert.Equal(FilterAction.None, result.ProcessResult.Action);
             Assert.Empty(result.ModifiedProperties.AttachmentNamesToRemove);
@@ -90,7 +87,7 @@ namespace BusinessRules.Antivirus.Tests
         {
             _start.Settings.TransportGeneralSettings.ProtectionEnabled = false;
 
-            var result = Process(_start.Transport, Message(Eicar));
+            var result = Process(_start.Transport, Message(Messages.Eicar));
 
             Assert.Equal(InterceptorStatus.NoStatus.TryGet(), Status(result));
             Assert.Empty(result.ModifiedProperties.AttachmentsToAdd);
@@ -107,8 +104,8 @@ namespace BusinessRules.Antivirus.Tests
             _start.ExpandAddressLists();
             var processor = BehindLicence();
 
-            var skipped = Process(processor, Message(Eicar));
-            var scanned = Process(processor, Message(Eicar, to: "other@example.com"));
+            var skipped = Process(processor, Message(Messages.Eicar));
+            var scanned = Process(processor, Message(Messages.Eicar, to: "other@example.com"));
 
             Assert.Equal(InterceptorStatus.NoStatus.TryGet(), Status(skipped));
             Assert.Empty(skipped.ModifiedProperties.AttachmentsToAdd);
@@ -120,7 +117,7 @@ namespace BusinessRules.Antivirus.Tests
         {
             _start.Settings.UpdateStatus.IssueDate = null;
 
-            var result = Process(BehindLicence(), Message(Eicar));
+            var result = Process(BehindLicence(), Message(Messages.Eicar));
 
             Assert.Equal(InterceptorStatus.BasesAreOutdated.TryGet(), Status(result));
             Assert.Empty(result.ModifiedProperties.AttachmentsToAdd);
@@ -132,8 +129,8 @@ namespace BusinessRules.Antivirus.Tests
             var processor = BehindLicence();
             var current = VersionCalculator.CalculateVersion(_start.Settings.UpdateStatus.IssueDate);
 
-            var stamped = Process(processor, Message(Eicar), properties => properties.AntivirusStamp = current);
-            var older = Process(processor, Message(Eicar), properties => properties.AntivirusStamp = current - 1);
+            var stamped = Process(processor, Message(Messages.Eicar), properties => properties.AntivirusStamp = current);
+            var older = Process(processor, Message(Messages.Eicar), properties => properties.AntivirusStamp = current - 1);
 
             Assert.Empty(stamped.ModifiedProperties.AttachmentsToAdd);
             Assert.Single(older.ModifiedProperties.AttachmentsToAdd);
@@ -142,7 +139,7 @@ namespace BusinessRules.Antivirus.Tests
         [Fact]
         public void A_message_with_the_signature_header_passes_untouched()
         {
-            var result = Process(BehindLicence(), Message(Eicar),
+            var result = Process(BehindLicence(), Message(Messages.Eicar),
                 properties => properties.OriginalHeaders = new[] { new MessageHeader(_start.StartSettings.SignatureHeaderName, "1") });
 
             Assert.Equal(FilterAction.None, result.ProcessResult.Action);

@@ -20,9 +20,6 @@ namespace BusinessRules.Antivirus.Tests
     /// <summary>Mailbox (VSAPI) scanning of message parts (J5) and the VSAPI filters (J6), through the start's own classes.</summary>
     public class VsapiTests
     {
-        // The EICAR test string, put together here so that no file of the repository holds it whole.
-        private static readonly string Eicar = "X5O!P%@AP[4\\PZX54(P^)7CC)7}$" + "EICAR-STANDARD-ANTIVIRUS-" + "TEST-FILE!$H+H*";
-
         private readonly AntivirusStart _start;
         private Guid _contentId;
 
@@ -35,7 +32,7 @@ namespace BusinessRules.Antivirus.Tests
         [Fact]
         public void Behind_the_licence_check_an_eicar_attachment_is_replaced_by_the_notice_backed_up_and_notified()
         {
-            var result = Process(BehindLicence(), Part(MessagePartType.Attachment, "eicar.com"), Eicar);
+            var result = Process(BehindLicence(), Part(MessagePartType.Attachment, "eicar.com"), Messages.Eicar);
 
             Assert.Equal(KashellResult.OBJECT_INFECTED, result.ProcessResult.KashellResult);
             Assert.Equal(FilterAction.None, result.ProcessResult.Action);
@@ -58,7 +55,7 @@ namespace BusinessRules.Antivirus.Tests
             var part = Part(type, type == MessagePartType.Body ? string.Empty : "eicar.com");
             part.MimeType = mimeType;
 
-            var result = Process(BehindLicence(), part, Eicar);
+            var result = Process(BehindLicence(), part, Messages.Eicar);
 
             Assert.StartsWith(notice, Stored());
             Assert.Contains("EICAR-Test-File", Stored());
@@ -68,11 +65,11 @@ namespace BusinessRules.Antivirus.Tests
         [Fact]
         public void Through_the_start_the_licence_filter_skips_every_part()
         {
-            var result = Process(_start.Vsapi, Part(MessagePartType.Attachment, "eicar.com"), Eicar);
+            var result = Process(_start.Vsapi, Part(MessagePartType.Attachment, "eicar.com"), Messages.Eicar);
 
             Assert.Equal(KashellResult.SUCCESS, result.ProcessResult.KashellResult);
             Assert.False(result.ModifiedProperties.UpdateContent);
-            Assert.Equal(Eicar, Stored());
+            Assert.Equal(Messages.Eicar, Stored());
             Assert.Equal(0, _start.Counters.GetCounts().Values.Sum());
         }
 
@@ -81,7 +78,7 @@ namespace BusinessRules.Antivirus.Tests
         {
             var mime = "From: a@example.com\r\nSubject: Fwd\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\n"
                        + "Content-Type: text/plain\r\n\r\nHi\r\n--b\r\nContent-Type: application/octet-stream\r\n"
-                       + "Content-Disposition: attachment; filename=eicar.com\r\n\r\n" + Eicar + "\r\n--b--\r\n";
+                       + "Content-Disposition: attachment; filename=eicar.com\r\n\r\n" + Messages.Eicar + "\r\n--b--\r\n";
 
             var result = Process(BehindLicence(), Part(MessagePartType.Attachment, "fwd.eml"), mime);
 
@@ -193,7 +190,7 @@ namespace BusinessRules.Antivirus.Tests
                     break;
             }
 
-            var result = Process(BehindLicence(), part, Eicar);
+            var result = Process(BehindLicence(), part, Messages.Eicar);
 
             Assert.Equal(skipped, _start.Counters.GetCounts().Values.Sum() == 0);
             Assert.Equal(!skipped, result.ModifiedProperties.UpdateContent);
