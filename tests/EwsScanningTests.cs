@@ -7,7 +7,10 @@ using System.Text;
 using System.Threading;
 using BusinessRules.Antivirus.EwsBackgroundScanning;
 using BusinessRules.Antivirus.PreprocessFilters;
+using Configuration.SecurityForExchange;
 using Configuration.SecurityForExchange.Antivirus;
+using Configuration.SecurityForExchange.ExchangeWebServices;
+using Enterprise.Common.Localizing;
 using Enterprise.Common.Logging;
 using Enterprise.Common.Patterns.ObjectsPooling;
 using Enterprise.Common.Services.ServiceProcessManagement;
@@ -247,6 +250,18 @@ namespace BusinessRules.Antivirus.Tests
             return task is EwsOnDemandScanningTask
                 ? (IMailboxScanningInformationBase)Configuration.Load<IOnDemandScanningInformationSubset>()
                 : Configuration.Load<IBackgroundScanningInformationSubset2>();
+        }
+
+        [Theory]
+        [InlineData("https://mail.invalid/EWS/Exchange.asmx,https://localhost:444/EWS/Exchange.asmx", "https://localhost:444/EWS/Exchange.asmx")]
+        [InlineData("https://mail.invalid/EWS/Exchange.asmx", "https://mail.example.com/EWS/Exchange.asmx")]
+        public void The_ews_address_is_a_local_web_service_first_else_the_configured_one(string services, string address)
+        {
+            Configuration.Modify<IEmailSendingSettingsSubset>(settings => settings.WebServiceAddress = "https://mail.example.com/EWS/Exchange.asmx");
+            var provider = new EwsServiceAddressProvider(new ExchangeWebServiceListProvider(services.Split(',')), Configuration,
+                new FileComponentLogger<EwsScanningLoggerEvent>(_start.OutputFolder, "EwsScanning"), new EnglishResourceProvider());
+
+            Assert.Equal(address, provider.GetEwsServiceAddress());
         }
 
         /// <summary>Runs the action with the test's store as the Exchange server (the lock the other EWS tests take).</summary>
