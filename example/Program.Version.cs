@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using BusinessRules.Antivirus;
 using Configuration.SecurityForExchange.Antivirus;
@@ -11,17 +10,6 @@ namespace Example
     /// <summary>The product's scheduler: the bases update task with the VSAPI version, and the background scanning schedule.</summary>
     public static partial class Program
     {
-        /// <summary>"update-bases DATE" and "schedule": the scheduler runs the update task, or asks for the next runs.</summary>
-        private static int Scheduler(AntivirusStart start, IList<string> operands)
-        {
-            if (operands[0] == "schedule")
-            {
-                return Schedule(start);
-            }
-
-            return operands.Count > 1 ? UpdateBases(start, operands[1]) : Usage();
-        }
-
         /// <summary>Runs the update task with bases of the given issue date (UTC), then prints what it stored.</summary>
         private static int UpdateBases(AntivirusStart start, string date)
         {

@@ -17,11 +17,12 @@ namespace Example
         private static int Vsapi(AntivirusStart start, string path)
         {
             var message = MimeMessage.Load(path);
+            var body = BodyOf(message);
             var deleted = false;
             var changed = false;
-            foreach (var part in Parts(message))
+            foreach (var part in Parts(message, body))
             {
-                var properties = CreateVsapiProperties(start, message, part);
+                var properties = CreateVsapiProperties(start, message, part, part == body);
                 Guid contentId;
                 using (var content = start.ObjectStore.CreateObject())
                 {
@@ -44,9 +45,9 @@ namespace Example
                 changed |= changes.UpdateContent || changes.RemoveAttachment;
                 if (changes.UpdateContent)
                 {
-                    Replace(message, part, changes, Stored(start, contentId));
+                    Replace(message, part == body ? body : null, part, changes, Stored(start, contentId));
                 }
-                else if (changes.RemoveAttachment && part != BodyOf(message))
+                else if (changes.RemoveAttachment && part != body)
                 {
                     Remove(message, part);
                 }
@@ -65,9 +66,8 @@ namespace Example
         }
 
         /// <summary>The parts the store hands in: the body, then each attachment and attached message.</summary>
-        private static IEnumerable<MimeEntity> Parts(MimeMessage message)
+        private static IEnumerable<MimeEntity> Parts(MimeMessage message, TextPart body)
         {
-            var body = BodyOf(message);
             var parts = message.Attachments.Where(entity => entity is MessagePart || entity is MimePart).ToList();
             return body == null ? parts : new MimeEntity[] { body }.Concat(parts).ToList();
         }
@@ -79,13 +79,13 @@ namespace Example
         }
 
         /// <summary>The properties the store sets for one part of a message delivered to the first recipient's mailbox.</summary>
-        private static MessageProperties CreateVsapiProperties(AntivirusStart start, MimeMessage message, MimeEntity part)
+        private static MessageProperties CreateVsapiProperties(AntivirusStart start, MimeMessage message, MimeEntity part, bool isBody)
         {
             var mailbox = message.To.Mailboxes.FirstOrDefault()?.Address ?? string.Empty;
             var from = message.From.Mailboxes.FirstOrDefault()?.Address ?? string.Empty;
             var fileName = part is MessagePart attached
                 ? attached.ContentDisposition?.FileName ?? (attached.Message?.Subject ?? "message") + ".eml"
-                : part == BodyOf(message) ? string.Empty : ((MimePart)part).FileName ?? string.Empty;
+                : isBody ? string.Empty : ((MimePart)part).FileName ?? string.Empty;
             return new MessageProperties
             {
                 From = from,
@@ -104,7 +104,7 @@ namespace Example
                 DatabaseName = "Mailbox Database",
                 MailboxName = mailbox.Split('@')[0],
                 FolderName = "\\Top of Information Store\\Inbox",
-                PartType = part == BodyOf(message) ? MessagePartType.Body : MessagePartType.Attachment,
+                PartType = isBody ? MessagePartType.Body : MessagePartType.Attachment,
                 FileName = fileName,
                 DisplayName = fileName,
                 MimeType = part.ContentType.MimeType,
@@ -131,9 +131,9 @@ namespace Example
         }
 
         /// <summary>Puts the part's new content (and name and type) in its place in the message.</summary>
-        private static void Replace(MimeMessage message, MimeEntity part, VsapiMessageChangedPropertySet changes, string content)
+        private static void Replace(MimeMessage message, TextPart body, MimeEntity part, VsapiMessageChangedPropertySet changes, string content)
         {
-            if (part is TextPart body && part == BodyOf(message))
+            if (body != null)
             {
                 body.ContentType.MediaSubtype = changes.MimeType.Split('/').Last();
                 body.SetText(Encoding.UTF8, content);

@@ -33,8 +33,10 @@ namespace Example
             {
                 case "transport" when operands.Count > 1:
                     return operands.Skip(1).Select(path => Transport(start, path)).Max();
-                case "update-bases" or "schedule":
-                    return Scheduler(start, operands);
+                case "update-bases" when operands.Count > 1:
+                    return UpdateBases(start, operands[1]);
+                case "schedule":
+                    return Schedule(start);
                 case "vsapi" when operands.Count > 1:
                     return Vsapi(start, operands[1]);
                 case "ews-background" when operands.Count > 1:

@@ -95,10 +95,11 @@ namespace BusinessRules.Antivirus
             var server = StartSettings.ServerName;
             var entities = new AntivirusVsapiMessageEntityProviderFactory(_resources, Culture) { UpdateStatusSubset = s.UpdateStatus };
 
+            var engine = scanner ?? CreateEngine();
             var vsapiProcessor = new VsapiProcessor(s,
                 new VsapiScanningLogger(new FileComponentLogger<ScanningLoggerEvents>(OutputFolder, "ScanLog"), "Antivirus", _time,
                     new CsvFileDataLogger<ScanningLoggerMessage>(OutputFolder, "scanlog.csv"), "Mailbox", _domains),
-                Counters, scanner ?? CreateEngine(), ObjectStore, _resources, scanner ?? CreateEngine());
+                Counters, engine, ObjectStore, _resources, engine);
 
             // The chooser first: the backuper, the replacer and the detect log read what it sets. The backuper
             // before the replacer, which renames the part; notifiers last.
