@@ -47,7 +47,7 @@ namespace BusinessRules.Antivirus.Tests
         }
 
         [Theory]
-        [InlineData(MessagePartType.Body, "text/html", "<HTML><BODY><PRE>The object \"\" was deleted", "text/html")]
+        [InlineData(MessagePartType.Body, "text/html", "<HTML><BODY><PRE>The object &quot;&quot; was deleted", "text/html")]
         [InlineData(MessagePartType.Body, "text/rtf", "The object \"\" was deleted", "text/plain")]
         [InlineData(MessagePartType.Attachment, "application/octet-stream", "The object \"eicar.com\" was deleted", "text/plain")]
         public void The_notice_follows_the_part_type(MessagePartType type, string mimeType, string notice, string newMimeType)
@@ -60,6 +60,17 @@ namespace BusinessRules.Antivirus.Tests
             Assert.StartsWith(notice, Stored());
             Assert.Contains("EICAR-Test-File", Stored());
             Assert.Equal(newMimeType, result.ModifiedProperties.MimeType);
+        }
+
+        [Fact]
+        public void The_html_notice_shows_the_senders_file_name_as_text()
+        {
+            var part = Part(MessagePartType.Body, "<b>a</b>.htm");
+            part.MimeType = "text/html";
+
+            Process(BehindLicence(), part, Messages.Eicar);
+
+            Assert.StartsWith("<HTML><BODY><PRE>The object &quot;&lt;b&gt;a&lt;/b&gt;.htm&quot; was deleted", Stored());
         }
 
         [Fact]

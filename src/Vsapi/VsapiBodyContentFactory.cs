@@ -1,3 +1,4 @@
+using System.Net;
 using Enterprise.Common.Localizing;
 using Enterprise.Notifications;
 using InterceptorContext;
@@ -22,8 +23,9 @@ namespace BusinessRules.Antivirus.Vsapi
 			{
 				return text;
 			}
-			// PRE keeps the line breaks of the plain-text notice inside the HTML.
-			return "<HTML><BODY><PRE>" + text + "</PRE></BODY></HTML>";
+			// PRE keeps the line breaks of the plain-text notice inside the HTML; the notice's names come
+			// from the sender, so they are encoded as text.
+			return "<HTML><BODY><PRE>" + WebUtility.HtmlEncode(text) + "</PRE></BODY></HTML>";
 		}
 
 		public void UpdateMessageProperties(IVsapiMessage message)
