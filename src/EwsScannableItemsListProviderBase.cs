@@ -37,19 +37,12 @@ namespace BusinessRules.Antivirus
             var globalExchangeStoreStates = _configurationManager.Load<IGlobalExchangeStoreStates2>();
             _subsetLogger.LogSubsetContent(EventSeverity.Debug, globalExchangeStoreStates);
 
-            // When local-only is not required, neither the enabled state nor the owner is checked,
-            // and containers are only deduplicated. Store states are still loaded and logged
-            // first.
-            if (!_isLocalOnlyStoragesRequired)
-            {
-                return containers.Distinct().ToArray();
-            }
-
             var storagesSubset = _configurationManager.Load<IStoragesSubset>();
             _subsetLogger.LogSubsetContent(EventSeverity.Debug, storagesSubset);
 
+            // When local-only is not required, the owner is not checked; the enabled state always is.
             var activeLocalStores = storagesSubset.Stores.Where(
-                store => globalExchangeStoreStates.IsScanningEnabledForStore(store) && store.OwningServer.EqualsIgnoreCase(_serverHostname)).ToArray();
+                store => globalExchangeStoreStates.IsScanningEnabledForStore(store) && (!_isLocalOnlyStoragesRequired || store.OwningServer.EqualsIgnoreCase(_serverHostname))).ToArray();
 
             // Store and owner names are compared case-insensitively. A container whose store is
             // not in the active list is dropped.

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using BusinessRules.Antivirus.EwsBackgroundScanning;
 using BusinessRules.Antivirus.EwsBackgroundScanning.EwsApi;
+using BusinessRules.Antivirus.EwsBackgroundScanning.EwsApi.EwsFaultRecovering;
 using Enterprise.Common.Logging;
 using Microsoft.Exchange.WebServices.Data;
 using Xunit;
@@ -82,6 +84,17 @@ namespace BusinessRules.Antivirus.Tests
             Assert.Equal(!unreachable, scan.Logger.Warnings.Exists(warning => warning.Contains("inaccessible")));
         }
 
+        [Fact]
+        public void A_retried_attachment_load_holds_the_content_once()
+        {
+            var stream = new MemoryStream();
+            var executer = new RecoverableEwsExecuter(TimeSpan.Zero, new FileSupportInformationLogger(Path.Combine(Path.GetTempPath(), "ews-retry-" + Guid.NewGuid().ToString("N"))), 3);
+
+            new RecoverableFileAttachment(executer, new FailingOnceAttachment()).Load(stream);
+
+            Assert.Equal("content", Encoding.ASCII.GetString(stream.ToArray()));
+        }
+
         private static (EwsMessagesScanningReport Report, RecordingLogger Logger) ScanFailingWith(Exception exception)
         {
             var logger = new RecordingLogger();
@@ -128,6 +141,27 @@ namespace BusinessRules.Antivirus.Tests
             finally
             {
                 listener.Stop();
+            }
+        }
+
+        /// <summary>An attachment whose first download breaks off after a part of its content.</summary>
+        private sealed class FailingOnceAttachment : IEwsFileAttachment
+        {
+            private bool _failed;
+
+            public string Id => "attachment";
+            public string Name { get; set; }
+            public string ContentType => "text/plain";
+
+            public void Load(Stream stream)
+            {
+                var content = Encoding.ASCII.GetBytes("content");
+                stream.Write(content, 0, _failed ? content.Length : 4);
+                if (!_failed)
+                {
+                    _failed = true;
+                    throw new ServiceRequestException("connection reset", new IOException("reset"));
+                }
             }
         }
 

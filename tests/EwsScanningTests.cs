@@ -9,7 +9,9 @@ using BusinessRules.Antivirus.EwsBackgroundScanning;
 using BusinessRules.Antivirus.PreprocessFilters;
 using Configuration.SecurityForExchange;
 using Configuration.SecurityForExchange.Antivirus;
+using Configuration.SecurityForExchange.ExchangeServer;
 using Configuration.SecurityForExchange.ExchangeWebServices;
+using Common.Logging;
 using Enterprise.Common.Localizing;
 using Enterprise.Common.Logging;
 using Enterprise.Common.Patterns.ObjectsPooling;
@@ -180,6 +182,51 @@ namespace BusinessRules.Antivirus.Tests
         }
 
         [Fact]
+        public void Without_a_time_limit_a_pass_longer_than_the_stopping_interval_scans_every_container()
+        {
+            Configuration.Modify<IVsapiScanningSettings2>(settings =>
+            {
+                settings.EnableStopping = false;
+                settings.StoppingInterval = 0;
+            });
+
+            var information = Scan(_start.CreateEwsScanning(_start.Vsapi).Background);
+
+            Assert.Equal(EwsBackgroundScanTaskState.ScanningCompleted, information.Status);
+            Assert.Equal(2, information.ScannedMailboxesCount);
+            Assert.Equal(1, information.ScannedPublicFoldersCount);
+        }
+
+        [Theory]
+        [InlineData(true, @"\Shared")]
+        [InlineData(false, "")]
+        public void Public_folders_of_every_server_are_listed_only_from_stores_with_scanning_on(bool scanningOn, string folders)
+        {
+            Configuration.Modify<IGlobalExchangeStoreStates2>(states => states.StoreStates = new List<ExchangeStoreState>
+                { new ExchangeStoreState { StoreName = "Mailbox Database 01", IsScanningEnabled = scanningOn } });
+            var provider = new PublicFolderListProvider(new RecordingLogger(), Configuration, new SubsetLogger(new RecordingLogger()), "OTHER", false);
+
+            var set = WithStore(provider.GetPublicFolders);
+
+            Assert.Equal(folders, string.Join(";", set.AvailableForScanningFolders.Select(folder => folder.FullFolderName)));
+        }
+
+        [Fact]
+        public void A_skipped_folder_record_with_a_wrong_number_of_fields_is_logged_and_leaves_the_skipped_list_empty()
+        {
+            var store = new ExchangeStore();
+            // An empty store name drops one line of the record the script writes for the skipped folder.
+            store.AddMailbox("public@example.com").DatabaseName = string.Empty;
+            store.PublicFolderRoot.GetOrAddFolder("Empty");
+            var logger = new RecordingLogger();
+
+            var set = WithStore(new PublicFolderListProvider(logger, Configuration, new SubsetLogger(logger), "EXCHANGE01").GetPublicFolders, store);
+
+            Assert.Empty(set.SkippedPublicFolders);
+            Assert.Single(logger.Errors);
+        }
+
+        [Fact]
         public void A_report_is_cancelled_while_it_runs_but_one_asking_to_abort_faults_instead()
         {
             var jobs = new HeldJobs();
@@ -264,13 +311,13 @@ namespace BusinessRules.Antivirus.Tests
             Assert.Equal(address, provider.GetEwsServiceAddress());
         }
 
-        /// <summary>Runs the action with the test's store as the Exchange server (the lock the other EWS tests take).</summary>
-        private T WithStore<T>(Func<T> action)
+        /// <summary>Runs the action with the test's store, or the given one, as the Exchange server (the lock the other EWS tests take).</summary>
+        private T WithStore<T>(Func<T> action, ExchangeStore store = null)
         {
             lock (typeof(ExchangeStore))
             {
                 var previous = ExchangeStore.Current;
-                ExchangeStore.Current = _store;
+                ExchangeStore.Current = store ?? _store;
                 try
                 {
                     return action();

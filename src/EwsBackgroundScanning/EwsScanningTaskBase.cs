@@ -434,12 +434,13 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
         }
 
         /// <summary>
-        /// Uses ScanningTimeLimitInHours even when DoLimitScanningByTime is false, so each
-        /// container wait stays bounded by that value. Example: an 8-hour limit with 3 hours spent
-        /// gives a 5-hour timeout.
+        /// Without DoLimitScanningByTime a container wait is not bounded. Example: an 8-hour limit
+        /// with 3 hours spent gives a 5-hour timeout.
         /// </summary>
         private TimeSpan GetTimeLeft()
         {
+            if (!DoLimitScanningByTime) return TimeSpan.MaxValue;
+
             return (TimeSpan.FromHours(ScanningTimeLimitInHours) -
                     (Parameters.CurrentTimeProvider.GetCurrentUtcTime() - _scanningStartUtcTime));
         }

@@ -82,11 +82,11 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
 			{
 				try
 				{
-					// GetEntries is lazy, so its record-length check fails only when the result is
-					// enumerated, outside this try.
+					// GetEntries is lazy: the records are read here, so its record-length check fails
+					// inside this try.
 					return GetEntries(fileReader.ReadToEnd(), 
 						numberOfArgumentsPerSkippedFolder).Select(values => new SkippedPublicFolderDescriptor(
-						values[0], values[1], values[2], values[3]));
+						values[0], values[1], values[2], values[3])).ToArray();
 				}
 				catch (Exception exception)
 				{

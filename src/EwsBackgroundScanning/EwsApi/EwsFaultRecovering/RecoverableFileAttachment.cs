@@ -29,9 +29,15 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning.EwsApi.EwsFaultRecoverin
 
         public void Load(Stream stream)
         {
-            // A retry writes into the same stream, so any bytes written by a failed attempt are
-            // still in it.
-            _recoverableEwsExecuter.Execute(() => _wrapped.Load(stream));
+            // A retry writes into the same stream, so each attempt first drops the bytes a failed
+            // attempt wrote after the start.
+            long start = stream.Position;
+            _recoverableEwsExecuter.Execute(() =>
+            {
+                stream.SetLength(start);
+                stream.Position = start;
+                _wrapped.Load(stream);
+            });
         }
     }
 }
