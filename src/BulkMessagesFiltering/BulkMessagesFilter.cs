@@ -41,8 +41,9 @@ namespace BusinessRules.Antivirus.BulkMessagesFiltering
             _obsoleteDictionaryRecordsCleaningJob = delayedJobExecuter
                     .StartPeriodicJobAfterDelay(obsoleteDictionaryRecordsCleaningInterval,
                         CleanObsoleteDictionaryRecords, obsoleteDictionaryRecordsCleaningInterval);
-            // The handler records each new settings object, so the first change only records a
-            // baseline and never clears.
+            // The settings at creation are the baseline the first change is compared with; the
+            // handler records each new settings object.
+            _previousBulkMessagesFilteringSettings = _transportAntivirusSettingsBulkMessageFilteringSettings.BulkMessagesFilteringSettings;
             _transportAntivirusSettingsBulkMessageFilteringSettings.OnBulkMessagesFilteringSettingsChanged += ClearOccurrenceDictionaryIfRequired;
         }
 
@@ -54,6 +55,7 @@ namespace BusinessRules.Antivirus.BulkMessagesFiltering
         public void Dispose()
         {
             _obsoleteDictionaryRecordsCleaningJob.Cancel();
+            _transportAntivirusSettingsBulkMessageFilteringSettings.OnBulkMessagesFilteringSettingsChanged -= ClearOccurrenceDictionaryIfRequired;
         }
 
         private void ClearOccurrenceDictionaryIfRequired()
