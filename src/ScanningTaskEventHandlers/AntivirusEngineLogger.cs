@@ -1,4 +1,6 @@
 using System.Globalization;
+using BusinessRules.Scanning;
+using Enterprise.AmPDK.Interfaces;
 using Enterprise.Common.Localizing;
 using Enterprise.Common.Logging;
 using Enterprise.Scanning.Antivirus;
@@ -28,7 +30,7 @@ namespace BusinessRules.Antivirus.ScanningTaskEventHandlers
 		public void OnMessageScanned(TScanContext scanContext)
 		{
 			// A result with no processing infos writes nothing.
-			foreach (Enterprise.AmPDK.Interfaces.ObjectProcessingInfo objectInfo in scanContext.ScanResult.ObjectProcessingInfos)
+			foreach (ObjectProcessingInfo objectInfo in scanContext.ScanResult.ObjectProcessingInfos)
 			{
 				if (objectInfo.IsErrorOccurred)
 				{
@@ -41,7 +43,7 @@ namespace BusinessRules.Antivirus.ScanningTaskEventHandlers
 			}
 		}
 
-		private void LogCommonEvent(TScanContext scanContext, Enterprise.AmPDK.Interfaces.ObjectProcessingInfo processingInfo)
+		private void LogCommonEvent(TScanContext scanContext, ObjectProcessingInfo processingInfo)
 		{
 			// The format string receives the placeholders {0} info, {1} object name, {2} subject,
 			// {3} sender, {4} recipients and {5} submit time.
@@ -49,30 +51,22 @@ namespace BusinessRules.Antivirus.ScanningTaskEventHandlers
 			_componentLogger.Write(EventSeverity.Informational, message);
 		}
 
-		private void LogErrorEvent(BusinessRules.Scanning.IMessageScanContext<TMessage, Enterprise.AmPDK.Interfaces.AntivirusScannerResult> scanContext, Enterprise.AmPDK.Interfaces.ObjectProcessingInfo processingInfo)
+		private void LogErrorEvent(IMessageScanContext<TMessage, AntivirusScannerResult> scanContext, ObjectProcessingInfo processingInfo)
 		{
-			string text = CreateLogMessage(scanContext.Message, processingInfo);
-			_componentLogger.Write(text, AntivirusEngineLoggerEvents.ErrorOccured);
+			_componentLogger.Write(CreateLogMessage(scanContext.Message, processingInfo), AntivirusEngineLoggerEvents.ErrorOccured);
 		}
 
 		/// <summary>
 		/// Returns an empty string when no resource provider is set, so the error event is still
 		/// written, just without text.
 		/// </summary>
-		private string CreateLogMessage(TMessage message, Enterprise.AmPDK.Interfaces.ObjectProcessingInfo processingInfo)
+		private string CreateLogMessage(TMessage message, ObjectProcessingInfo processingInfo)
 		{
-			bool flag = _resourceProvider != null;
-			if (flag)
+			if (_resourceProvider != null)
 			{
-				IResourceProvider resourceProvider = _resourceProvider;
-				string str = processingInfo.ObjectName;
-				string subject = message.Subject;
-				string from = message.From;
-				string subject2 = subject;
-				string allRecipientEmailAddresses = message.AllRecipientEmailAddresses;
 				// The submit time is formatted in the current culture, so the log text depends on
 				// the service locale.
-				return resourceProvider.GetString_Service_Scanning_Antivirus_Engine_ScanningError(str, from, subject2, message.SubmitTime.ToString(CultureInfo.CurrentCulture), allRecipientEmailAddresses);
+				return _resourceProvider.GetString_Service_Scanning_Antivirus_Engine_ScanningError(processingInfo.ObjectName, message.From, message.Subject, message.SubmitTime.ToString(CultureInfo.CurrentCulture), message.AllRecipientEmailAddresses);
 			}
 			return string.Empty;
 		}
