@@ -19,7 +19,7 @@ namespace BusinessRules.Antivirus.Properties
 			{
 				if (object.ReferenceEquals(resourceMan, null))
 				{
-					global::System.Resources.ResourceManager resourceManager = (resourceMan = new global::System.Resources.ResourceManager("BusinessRules.Antivirus.Properties.Resources", typeof(Resources).Assembly));
+					resourceMan = new global::System.Resources.ResourceManager("BusinessRules.Antivirus.Properties.Resources", typeof(Resources).Assembly);
 				}
 				return resourceMan;
 			}
