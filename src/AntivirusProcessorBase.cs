@@ -78,15 +78,15 @@ namespace BusinessRules.Antivirus
         public void Handle(AntivirusProcessorTask<TMessage> task)
         {
             using (var originalContent = _objectStore.OpenObject(task.ContentId))
-            using (var scanContext = _objectStore.CreateObject())
+            using (var modifiedCopy = _objectStore.CreateObject())
             {
                 // The stopwatch covers the antivirus scan and the keyword scan together, and the
                 // elapsed time goes into the scan context.
                 var stopwatch = Stopwatch.StartNew();
 
-                // The scanner writes any cleaned or trimmed content into the new scan context
-                // object, never straight into the original.
-                var scanResult = _scanner.ScanWithPerformanceCounters(GetProductAntivirusScanner(task), task.ContentId, ResolveObjectName(task.Message, String.Empty), scanContext.Id, task.ApplicableAttachmentFilteringRules, task.IsAntivirusScanningEnabled);
+                // The scanner writes any cleaned or trimmed content into the new modified copy,
+                // never straight into the original.
+                var scanResult = _scanner.ScanWithPerformanceCounters(GetProductAntivirusScanner(task), task.ContentId, ResolveObjectName(task.Message, String.Empty), modifiedCopy.Id, task.ApplicableAttachmentFilteringRules, task.IsAntivirusScanningEnabled);
                 var overallKeywordsScanResult = ScanWithKeywords(task);
 
                 stopwatch.Stop();
@@ -98,7 +98,7 @@ namespace BusinessRules.Antivirus
                         scanResult.ScannerResult,
                         CalculateVerdict(scanResult.Verdict, overallKeywordsScanResult),
                         scanResult.ScannerResult.GetThreatNames(_resourceProvider.GetString_Antivirus_ThreatsSeparator()),
-                        scanContext,
+                        modifiedCopy,
                         originalContent,
                         stopwatch.Elapsed,
                         scanResult.ScannerResult.ContainsKsnDetect(),
@@ -116,7 +116,7 @@ namespace BusinessRules.Antivirus
                 // the original content as it was scanned.
                 var overwriteOriginalContent = IsContentUpdated(context);
                 if (overwriteOriginalContent)
-                    OverwriteOriginalContent(originalContent, scanContext);
+                    OverwriteOriginalContent(originalContent, modifiedCopy);
 
                 // The message is flagged whether or not the content changed, so an earlier true
                 // value is always replaced.
