@@ -187,8 +187,8 @@ namespace BusinessRules.Antivirus
         private void FillDetectedByAntivirusObjectsForNotifier(TScanContext context)
         {
             //Infected objects
-            var infectedNames = context.ScanResult.ObjectProcessingInfos.Where(info => info.Threats.Any());
-            foreach (var processingInfo in infectedNames)
+            var infectedInfos = context.ScanResult.ObjectProcessingInfos.Where(info => info.Threats.Any());
+            foreach (var processingInfo in infectedInfos)
             {
                 var description = CreateScannedObjectDescription(context, processingInfo);
 
@@ -200,8 +200,8 @@ namespace BusinessRules.Antivirus
             }
 
             //Password protected objects
-            var protectedNames = context.ScanResult.ObjectProcessingInfos.Where(info => info.ContainsDetectsAsPasswordProtected());
-            foreach (var processingInfo in protectedNames)
+            var protectedInfos = context.ScanResult.ObjectProcessingInfos.Where(info => info.ContainsDetectsAsPasswordProtected());
+            foreach (var processingInfo in protectedInfos)
             {
                 var description = CreateScannedObjectDescription(context, processingInfo);
 
