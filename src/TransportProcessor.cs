@@ -2,17 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Configuration.SecurityForExchange.Antivirus;
+using Configuration.SecurityForExchange.AttachmentFiltering;
 using InterceptorContext;
 using Enterprise.Common.Threading;
 using BusinessRules.Antivirus.Logging;
 using BusinessRules.Antivirus.OnScanActions;
+using BusinessRules.Scanning;
 using BusinessRules.Scanning.Keywords;
 using Common.Emailing;
+using Common.PerformanceCounters;
 using Enterprise.AmPDK.Interfaces;
+using Enterprise.Common;
 using Enterprise.Common.Collections;
 using Enterprise.Common.ExtensionAlgorithms;
 using Enterprise.Common.Localizing;
 using Enterprise.Common.Logging;
+using Enterprise.ObjectStore;
 using Enterprise.Scanning.Antivirus;
 
 namespace BusinessRules.Antivirus
@@ -22,22 +27,22 @@ namespace BusinessRules.Antivirus
         readonly AntivirusExclusionChecker _exclusionChecker;
         readonly IKeywordsScanner _keywordsScanner;
         readonly KeywordsScanSettings _keywordsScanSettings;
-        readonly Enterprise.Common.Localizing.IResourceProvider _resourceProvider;
+        readonly IResourceProvider _resourceProvider;
         readonly IComponentLogger _logger;
         readonly IEventLogLogger _eventLogLogger;
         readonly InfrequentDoer _infrequentDoer;
 
         public TransportProcessor(TransportAntivirusSettings antivirusSettings,
             AntivirusTransportScanningLogger scanningLogger,
-            Common.PerformanceCounters.IPerformanceCounterRepositoryWithVerdicts<Scanning.BusinessRulesAntivirusVerdict> performanceCounterRepository,
+            IPerformanceCounterRepositoryWithVerdicts<BusinessRulesAntivirusVerdict> performanceCounterRepository,
             IProductAntivirusScanner antivirusScanner,
             IKeywordsScanner keywordsScanner,
             KeywordsScanSettings keywordsScanSettings,
-            Enterprise.ObjectStore.IObjectStore objectStore,
-            Enterprise.Common.Localizing.IResourceProvider resourceProvider,
+            IObjectStore objectStore,
+            IResourceProvider resourceProvider,
             IComponentLogger componentLogger,
             IEventLogLogger eventLogLogger,
-            Enterprise.Common.ICurrentTimeProvider currentTimeProvider,
+            ICurrentTimeProvider currentTimeProvider,
             TimeSpan keywordsTimeoutLoggingInterval)
             : base(antivirusSettings, scanningLogger, performanceCounterRepository, antivirusScanner, objectStore, resourceProvider)
         {
@@ -81,7 +86,7 @@ namespace BusinessRules.Antivirus
             _logger.WriteVerbose("Scanning message " + task.Message.MessageId + " " + task.Message.Subject + " by keywords: "
                 + keywords.JoinToString(", ") + ".");
             var keywordsScanResult = _keywordsScanner.Scan(Convert(task.Message), keywords, _keywordsScanSettings);
-            var triggeredKeywordRules = new List<Configuration.SecurityForExchange.AttachmentFiltering.IAttachmentFilteringRule2>();
+            var triggeredKeywordRules = new List<IAttachmentFilteringRule2>();
             var detects = new List<string>();
             var triggeredKeywords = new List<string>();
             foreach (var keywordScanResult in keywordsScanResult.ResultsPerKeyword)
@@ -128,12 +133,12 @@ namespace BusinessRules.Antivirus
             // A keyword timeout alone reports Skipped, but if any attachment filtering rule still
             // fired the message is reported as Clean for the antivirus verdict, since filtering
             // did reach a result.
-            if (verdict == Scanning.BusinessRulesAntivirusVerdict.Skipped && context.IsTimedOutByKeywords)
+            if (verdict == BusinessRulesAntivirusVerdict.Skipped && context.IsTimedOutByKeywords)
             {
                 var attachmentFilterRuleNames = context.GetTriggeredAttachmentFiltersRuleNames();
                 if (attachmentFilterRuleNames.Any())
                 {
-                    verdict = Scanning.BusinessRulesAntivirusVerdict.Clean;
+                    verdict = BusinessRulesAntivirusVerdict.Clean;
                 }
 
                 return verdict.ToString();
@@ -154,10 +159,10 @@ namespace BusinessRules.Antivirus
             }
 
             var attachmentFilterRuleNames = context.GetTriggeredAttachmentFiltersRuleNames();
-            var antivirusVerdict = Scanning.BusinessRulesAntivirusVerdict.Clean;
+            var antivirusVerdict = BusinessRulesAntivirusVerdict.Clean;
             if (context.IsTimedOutByKeywords)
             {
-                antivirusVerdict = Scanning.BusinessRulesAntivirusVerdict.Skipped;
+                antivirusVerdict = BusinessRulesAntivirusVerdict.Skipped;
             }
 
             // Triggered rule names are logged comma-separated in place of a verdict; without them
@@ -166,7 +171,7 @@ namespace BusinessRules.Antivirus
                 ? attachmentFilterRuleNames.JoinToString(",") : antivirusVerdict.ToString(), "AttachmentFiltering", "", null);
         }
 
-        private static Configuration.SecurityForExchange.AttachmentFiltering.IAttachmentFilteringRule2[] GetTriggeredRules(
+        private static IAttachmentFilteringRule2[] GetTriggeredRules(
             AntivirusScanContextParameters<IAntivirusTransportMessage> parameters,
             AntivirusProcessorTask<IAntivirusTransportMessage> task)
         {
@@ -194,7 +199,7 @@ namespace BusinessRules.Antivirus
 
             var attachmentsForDelete = new List<string>();
             var attachmentsMoreThanUserSpecifiedSize = new List<string>();
-            var allTriggeredRules = new List<Configuration.SecurityForExchange.AttachmentFiltering.IAttachmentFilteringRule2>();
+            var allTriggeredRules = new List<IAttachmentFilteringRule2>();
             // Attachments matching the excluded file masks are never size-checked.
             foreach (var attachment in context.Message.Attachments.Where(attachment => !_exclusionChecker.IsItemExcluded(attachment.FileName, ScanSettings.FileMasksToExclude)))
             {
@@ -223,7 +228,7 @@ namespace BusinessRules.Antivirus
 
                 // One allowed rule with the Delete action is enough to mark the attachment for
                 // deletion, even if other allowed rules use a different action.
-                if (allowedRules.Any(rule => rule.FilteringAction == Configuration.SecurityForExchange.AttachmentFiltering.AttachmentFilteringAction.Delete))
+                if (allowedRules.Any(rule => rule.FilteringAction == AttachmentFilteringAction.Delete))
                 {
                     attachmentsForDelete.Add(attachment.FileName);
                 }
@@ -297,9 +302,9 @@ namespace BusinessRules.Antivirus
             }
         }
 
-        private static List<Configuration.SecurityForExchange.AttachmentFiltering.IAttachmentFilteringRule2> GetTriggeredKeywordRules(
+        private static List<IAttachmentFilteringRule2> GetTriggeredKeywordRules(
             string[] triggeredKeywords,
-            IEnumerable<Configuration.SecurityForExchange.AttachmentFiltering.IAttachmentFilteringRule2> keywordsRules)
+            IEnumerable<IAttachmentFilteringRule2> keywordsRules)
         {
             return keywordsRules
                 .Where(rule => rule
@@ -323,12 +328,12 @@ namespace BusinessRules.Antivirus
             // keyword-triggered rule set to Delete, yields Quarantine, because a matched keyword
             // sits in the body and cannot be removed by deleting attachments. Only non-keyword
             // Delete rules yield Delete; with no triggered rules the action is Skip.
-            context.AttachmentFilteringAction = context.TriggeredRules.Any(rule => rule.FilteringAction == Configuration.SecurityForExchange.AttachmentFiltering.AttachmentFilteringAction.Quarantine)
-                || triggeredKeywordRules.Any(rule => rule.FilteringAction == Configuration.SecurityForExchange.AttachmentFiltering.AttachmentFilteringAction.Delete)
-                ? Configuration.SecurityForExchange.AttachmentFiltering.AttachmentFilteringAction.Quarantine
-                : (context.TriggeredRules.Any(rule => rule.FilteringAction == Configuration.SecurityForExchange.AttachmentFiltering.AttachmentFilteringAction.Delete)
-                      ? Configuration.SecurityForExchange.AttachmentFiltering.AttachmentFilteringAction.Delete
-                      : Configuration.SecurityForExchange.AttachmentFiltering.AttachmentFilteringAction.Skip);
+            context.AttachmentFilteringAction = context.TriggeredRules.Any(rule => rule.FilteringAction == AttachmentFilteringAction.Quarantine)
+                || triggeredKeywordRules.Any(rule => rule.FilteringAction == AttachmentFilteringAction.Delete)
+                ? AttachmentFilteringAction.Quarantine
+                : (context.TriggeredRules.Any(rule => rule.FilteringAction == AttachmentFilteringAction.Delete)
+                      ? AttachmentFilteringAction.Delete
+                      : AttachmentFilteringAction.Skip);
         }
 
         private static IReadOnlyCollection<Guid> FindExclusionRulesIdsByAttachment(
