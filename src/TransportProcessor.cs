@@ -71,14 +71,13 @@ namespace BusinessRules.Antivirus
 
         protected override OverallKeywordsScanResult ScanWithKeywords(AntivirusProcessorTask<IAntivirusTransportMessage> task)
         {
-            var emptyResult = OverallKeywordsScanResult.Empty;
             // Rules with an empty keyword list are dropped so the scanner is never called without
             // keywords; with none left the shared empty result is returned and no event log write
             // happens.
             var rulesWithKeywords = task.ApplicableAttachmentFilteringRules.Where(rule => rule.Keywords.List.Any()).ToArray();
             if (!rulesWithKeywords.Any())
             {
-                return emptyResult;
+                return OverallKeywordsScanResult.Empty;
             }
 
             var keywords = rulesWithKeywords.SelectMany(rule => rule.Keywords.List).Select(keyword => keyword.Item).ToArray();
