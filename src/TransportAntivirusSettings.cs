@@ -50,7 +50,7 @@ namespace BusinessRules.Antivirus
 				_ruleBasedGroupExpandedUsersAttachmentFilteringRules = value;
 				// Listeners run synchronously after the field is assigned, so they observe the new
 				// value.
-				this.OnRuleBasedGroupExpandedUsersAttachementFilteringRulesChanged.Invoke();
+				OnRuleBasedGroupExpandedUsersAttachementFilteringRulesChanged.Invoke();
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace BusinessRules.Antivirus
 			set
 			{
 				_bulkMessagesFilteringSettings = value;
-				this.OnBulkMessagesFilteringSettingsChanged.Invoke();
+				OnBulkMessagesFilteringSettingsChanged.Invoke();
 			}
 		}
 
