@@ -30,14 +30,14 @@ namespace BusinessRules.Antivirus
         private AntivirusPerformanceCounterSet() : base(
             new PerformanceCounterDescriptor(
                 "Objects scanned by Antivirus",
-                ResourceProvider =>
+                resourceProvider =>
                     ResourcesStringsResourceProviderHelper
-                    .GetString_PerformanceCounters_TotalScannedByAntivirusDescription(ResourceProvider)),
+                    .GetString_PerformanceCounters_TotalScannedByAntivirusDescription(resourceProvider)),
             new PerformanceCounterDescriptor(
                 "Antivirus scans per second",
-                ResourceProvider =>
+                resourceProvider =>
                     ResourcesStringsResourceProviderHelper
-                    .GetString_PerformanceCounters_ScansPerSecondByAntivirusDescription(ResourceProvider)),
+                    .GetString_PerformanceCounters_ScansPerSecondByAntivirusDescription(resourceProvider)),
             new Dictionary<BusinessRulesAntivirusVerdict, PerformanceCounterDescriptor>
             {
                 {
@@ -123,19 +123,19 @@ namespace BusinessRules.Antivirus
             },
             new PerformanceCounterDescriptor(
                 "Timed out Antivirus scans",
-                ResourceProvider =>
+                resourceProvider =>
                     ResourcesStringsResourceProviderHelper
-                    .GetString_PerformanceCounters_TimedOutScansByAntivirusDescription(ResourceProvider)),
+                    .GetString_PerformanceCounters_TimedOutScansByAntivirusDescription(resourceProvider)),
             new PerformanceCounterDescriptor(
                 "Antivirus scanning average duration",
-                ResourceProvider =>
+                resourceProvider =>
                     ResourcesStringsResourceProviderHelper
-                    .GetString_PerformanceCounters_AverageScanningTimeByAntivirusDescription(ResourceProvider)),
+                    .GetString_PerformanceCounters_AverageScanningTimeByAntivirusDescription(resourceProvider)),
             new PerformanceCounterDescriptor(
                 "Active Antivirus scanning threads",
-                ResourceProvider =>
+                resourceProvider =>
                     ResourcesStringsResourceProviderHelper
-                    .GetString_PerformanceCounters_ActiveScanningThreadsByAntivirusDescription(ResourceProvider)))
+                    .GetString_PerformanceCounters_ActiveScanningThreadsByAntivirusDescription(resourceProvider)))
         {
         }
 
@@ -152,11 +152,11 @@ namespace BusinessRules.Antivirus
             // whatever language that provider supplies when it is asked.
             return new PerformanceCounterDescriptor(
                 $"Number of verdicts [{verdictName}]",
-                ResourceProvider =>
+                resourceProvider =>
                     string.Format(
                         ResourcesStringsResourceProviderHelper
-                        .GetString_PerformanceCounters_AntivirusVerdictDescriptionTemplate(ResourceProvider),
-                        verdictNameGetter(ResourceProvider)));
+                        .GetString_PerformanceCounters_AntivirusVerdictDescriptionTemplate(resourceProvider),
+                        verdictNameGetter(resourceProvider)));
         }
     }
 }
