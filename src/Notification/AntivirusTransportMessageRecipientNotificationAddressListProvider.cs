@@ -9,7 +9,7 @@ namespace BusinessRules.Antivirus.Notification
     public sealed class AntivirusTransportMessageRecipientNotificationAddressListProvider
         : IRecipientNotificationAddressListProvider<IAntivirusTransportMessage>
     {
-        public IEnumerable<string> GetNotificationRecepients(IAntivirusTransportMessage message)
+        public IEnumerable<string> GetNotificationRecipients(IAntivirusTransportMessage message)
         {
             return message.GetAllRecipientEmailAddresses();
         }

@@ -9,6 +9,6 @@ namespace BusinessRules.Antivirus.Notification
     public interface IRecipientNotificationAddressListProvider<TMessage>
         where TMessage : class, IMessage
     {
-        IEnumerable<string> GetNotificationRecepients(TMessage message);
+        IEnumerable<string> GetNotificationRecipients(TMessage message);
     }
 }

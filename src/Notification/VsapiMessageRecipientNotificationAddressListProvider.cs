@@ -13,7 +13,7 @@ namespace BusinessRules.Antivirus.Notification
     /// </summary>
     public sealed class VsapiMessageRecipientNotificationAddressListProvider : IRecipientNotificationAddressListProvider<IVsapiMessage>
     {
-        public IEnumerable<string> GetNotificationRecepients(IVsapiMessage message)
+        public IEnumerable<string> GetNotificationRecipients(IVsapiMessage message)
         {
             if (string.IsNullOrEmpty(message.ReceivedByEmailAddress))
             {

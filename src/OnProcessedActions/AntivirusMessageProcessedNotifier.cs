@@ -138,7 +138,7 @@ namespace BusinessRules.Antivirus.OnProcessedActions
             ProcessMessageSend(scanContext, processedObject, settings.AdditionalAddressesEmailMessageSettings, EmailHelper.SplitRecipients(settings.AdditionalAddressesEmailMessageSettings.AdditionalAddresses));
             // Recipients go through the internal-only filter, while administrator and additional
             // addresses are sent to as they are.
-            SendNotificationIfRequired(scanContext, processedObject, settings.ReceiversEmailMessageSettings, _recipientNotificationAddressListProvider.GetNotificationRecepients(scanContext.Message).ToArray());
+            SendNotificationIfRequired(scanContext, processedObject, settings.ReceiversEmailMessageSettings, _recipientNotificationAddressListProvider.GetNotificationRecipients(scanContext.Message).ToArray());
             SendNotificationToSenderIfNeeded(scanContext, settings, processedObject);
             // The log text comes from the administrator templates, whatever the individual
             // recipients receive.
@@ -150,7 +150,7 @@ namespace BusinessRules.Antivirus.OnProcessedActions
             string sender = scanContext.Message.SentRepresentingEmailAddress;
             // The recipient list is fetched a second time here; the comparison ignores case, so
             // "A@x" and "a@x" count as the same address.
-            bool receiverSettingsEnabledAndSenderIsAlreadyReceiver = settings.ReceiversEmailMessageSettings.IsEnabled && _recipientNotificationAddressListProvider.GetNotificationRecepients(scanContext.Message).Contains(sender, StringComparison.OrdinalIgnoreCase);
+            bool receiverSettingsEnabledAndSenderIsAlreadyReceiver = settings.ReceiversEmailMessageSettings.IsEnabled && _recipientNotificationAddressListProvider.GetNotificationRecipients(scanContext.Message).Contains(sender, StringComparison.OrdinalIgnoreCase);
             
             // do not send notifications to message sender twise if he is a notification recepient and notification to recepients are enabled
             if (receiverSettingsEnabledAndSenderIsAlreadyReceiver)

@@ -102,7 +102,7 @@ namespace BusinessRules.Antivirus.OnProcessedActions
             SendNotificationIfEnabled(scanContext, settings.AdditionalAddressesEmailMessageSettings, EmailHelper.SplitRecipients(settings.AdditionalAddressesEmailMessageSettings.AdditionalAddresses));
             // Unlike the antivirus notifier, the sender is not removed from this list, so a sender
             // who is also a recipient can receive two notifications.
-            SendNotificationIfEnabled(scanContext, settings.ReceiversEmailMessageSettings, GetAllowedToBeNotifiedAddresses(_recipientNotificationAddressListProvider.GetNotificationRecepients(scanContext.Message)));
+            SendNotificationIfEnabled(scanContext, settings.ReceiversEmailMessageSettings, GetAllowedToBeNotifiedAddresses(_recipientNotificationAddressListProvider.GetNotificationRecipients(scanContext.Message)));
             SendNotificationIfEnabled(scanContext, settings.SenderEmailMessageSettings, GetAllowedToBeNotifiedAddresses(new[] { scanContext.Message.SentRepresentingEmailAddress }));
             // The log text is always built from the administrator templates, whether or not
             // administrator e-mail is enabled.
