@@ -16,10 +16,10 @@ namespace BusinessRules.Antivirus.OnScanActions.ContentFiltering
 
             // Only rules that have DoAddSubjectPrefix set give a prefix, and each one is prepended
             // in turn, so the last rule's prefix ends up first in the subject.
-            var preffixes = messageScanContext.TriggeredRules
+            var prefixes = messageScanContext.TriggeredRules
                                               .Where(rule => rule.DoAddSubjectPrefix)
                                               .Select(rule => rule.SubjectPrefix);
-            preffixes.ForEach(prefix => { PrependMessageSubject(messageScanContext.Message, prefix); });
+            prefixes.ForEach(prefix => { PrependMessageSubject(messageScanContext.Message, prefix); });
         }
 
         private static void PrependMessageSubject(IMessage message, string textToPrepend)
