@@ -11,7 +11,7 @@ namespace BusinessRules.Antivirus.OnScanActions
             // Skips the root object, so a deleted whole message is not reported as a deleted
             // attachment.
             return scannerResult.ObjectProcessingInfos
-                                 .Where(info => info.IsDeleted == true && !RenviliaAntivirusEngineObjectNameHelpers.IsRootObjectName(info.ObjectName))
+                                 .Where(info => info.IsDeleted && !RenviliaAntivirusEngineObjectNameHelpers.IsRootObjectName(info.ObjectName))
                                  .Select(attachment => attachment.GetAttachmentPath())
                                  .ToArray();
         }
