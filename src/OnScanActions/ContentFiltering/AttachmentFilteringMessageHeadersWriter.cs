@@ -39,7 +39,7 @@ namespace BusinessRules.Antivirus.OnScanActions.ContentFiltering
         {
             messageScanContext.Message.AddHeaders(new MessageHeader
                                                       {
-                                                          Name = Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeaderName_AttachmentFilterTriggeredRules(_resourceProvider),
+                                                          Name = _resourceProvider.GetString_Antivirus_NewHeaderName_AttachmentFilterTriggeredRules(),
                                                           Value = GetTriggeredRulesHeader(messageScanContext)
                                                       });
         }
@@ -48,7 +48,7 @@ namespace BusinessRules.Antivirus.OnScanActions.ContentFiltering
         {
             messageScanContext.Message.AddHeaders(new MessageHeader
                                                       {
-                                                          Name = Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeaderName_AttachmentFilterTriggeredFilters(_resourceProvider),
+                                                          Name = _resourceProvider.GetString_Antivirus_NewHeaderName_AttachmentFilterTriggeredFilters(),
                                                           Value = GetTriggeredFiltersHeader(messageScanContext)
                                                       });
         }
@@ -61,17 +61,17 @@ namespace BusinessRules.Antivirus.OnScanActions.ContentFiltering
         {
             string[] triggeredAttachmentFilters =
                 messageScanContext.GetTriggeredAttachmentFilters(
-                    filterByFormat: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultFormatFilter(_resourceProvider),
-                    filterByMask: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultFilterByMask(_resourceProvider),
-                    filterBySize: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultSizeFilter(_resourceProvider),
-                    filterByMacro: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultMacroFilter(_resourceProvider),
-                    filterByProtected: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultPasswordProtectedFilter(_resourceProvider),
-                    filterByKeywords: Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_BodyScanResultKeywordsFilter(_resourceProvider));
+                    filterByFormat: _resourceProvider.GetString_Antivirus_NewHeader_AttachmentFilterScanResultFormatFilter(),
+                    filterByMask: _resourceProvider.GetString_Antivirus_NewHeader_AttachmentFilterScanResultFilterByMask(),
+                    filterBySize: _resourceProvider.GetString_Antivirus_NewHeader_AttachmentFilterScanResultSizeFilter(),
+                    filterByMacro: _resourceProvider.GetString_Antivirus_NewHeader_AttachmentFilterScanResultMacroFilter(),
+                    filterByProtected: _resourceProvider.GetString_Antivirus_NewHeader_AttachmentFilterScanResultPasswordProtectedFilter(),
+                    filterByKeywords: _resourceProvider.GetString_Antivirus_NewHeader_BodyScanResultKeywordsFilter());
 
             // An empty list becomes the clean text rather than an empty header value.
             if (!triggeredAttachmentFilters.Any())
             {
-                return Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultClean(_resourceProvider);
+                return _resourceProvider.GetString_Antivirus_NewHeader_AttachmentFilterScanResultClean();
             }
 
             // Entries are joined with "; ", for example two filters give "label1; label2".
@@ -85,7 +85,7 @@ namespace BusinessRules.Antivirus.OnScanActions.ContentFiltering
             Guid[] ruleIds = messageScanContext.GetTriggeredAttachmentFiltersRuleIds();
             if (!ruleIds.Any())
             {
-                return Enterprise.Common.Localizing.ResourcesBrandInvariantResourceProviderHelper.GetString_Antivirus_NewHeader_AttachmentFilterScanResultClean(_resourceProvider);
+                return _resourceProvider.GetString_Antivirus_NewHeader_AttachmentFilterScanResultClean();
             }
 
             return ruleIds.JoinToString("; ");
