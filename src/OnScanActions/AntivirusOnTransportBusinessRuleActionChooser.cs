@@ -5,6 +5,7 @@ using BusinessRules.Scanning;
 using Configuration.SecurityForExchange.Antivirus;
 using Enterprise.AmPDK.Interfaces;
 using Enterprise.Common.Collections;
+using Enterprise.Configuration.Subsets.Antivirus;
 using Enterprise.Scanning.Antivirus;
 using InterceptorContext;
 namespace BusinessRules.Antivirus.OnScanActions
@@ -148,12 +149,12 @@ namespace BusinessRules.Antivirus.OnScanActions
 
         private bool NeedCleanInfectedObjects()
         {
-            return this.AntivirusSettings.ActionSettings.Infected == Enterprise.Configuration.Subsets.Antivirus.AntivirusAction.Replace;
+            return AntivirusSettings.ActionSettings.Infected == AntivirusAction.Replace;
         }
 
         private bool NeedRemoveInfectedMessages()
         {
-            return this.AntivirusSettings.ActionSettings.Infected == Enterprise.Configuration.Subsets.Antivirus.AntivirusAction.Delete;
+            return AntivirusSettings.ActionSettings.Infected == AntivirusAction.Delete;
         }
     }
 }
