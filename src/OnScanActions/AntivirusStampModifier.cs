@@ -1,3 +1,4 @@
+using BusinessRules.Antivirus.VersionProcessor;
 using Configuration.SecurityForExchange.Antivirus;
 using Enterprise.Configuration.Subsets.Updates;
 using Enterprise.Scanning.Antivirus;
@@ -31,9 +32,9 @@ namespace BusinessRules.Antivirus.OnScanActions
             // clean or fully disinfected, so the stamp cannot be used to skip the next scan.
             var issueDate = scanningShouldNotBeRepeatedAndScanningWasSuccessful
                 ? _antivirusSettings.UpdateStatus.IssueDate
-                : (System.DateTime?) null;
+                : null;
 
-            messageScanContext.Message.AntivirusStamp = BusinessRules.Antivirus.VersionProcessor.VersionCalculator.CalculateVersion(issueDate);
+            messageScanContext.Message.AntivirusStamp = VersionCalculator.CalculateVersion(issueDate);
         }
 
         private bool ScanningShouldNotBeRepeatedAndScanningWasSuccessful(IAntivirusTransportMessageScanContext messageScanContext)
