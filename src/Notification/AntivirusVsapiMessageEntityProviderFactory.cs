@@ -34,8 +34,7 @@ namespace BusinessRules.Antivirus.Notification
 
             // The chain runs empty provider, then environment values, then general antivirus
             // message values, then VSAPI values, with each layer wrapping the one before it.
-            var baseProvider = new AntivirusVsapiMessageEntityProvider(new AntivirusMessageEntityProvider<IVsapiMessage, IVsapiMessageScanContext>(new AntivirusEnvironmentEntityProvider(new EmptyEntitiesProvider(), UpdateStatusSubset, _resourceProvider), context, _resourceProvider, _regionalSettingsCulture), context, _resourceProvider);
-            return baseProvider;
+            return new AntivirusVsapiMessageEntityProvider(new AntivirusMessageEntityProvider<IVsapiMessage, IVsapiMessageScanContext>(new AntivirusEnvironmentEntityProvider(new EmptyEntitiesProvider(), UpdateStatusSubset, _resourceProvider), context, _resourceProvider, _regionalSettingsCulture), context, _resourceProvider);
         }
 
         #endregion
