@@ -42,12 +42,11 @@ namespace BusinessRules.Antivirus.OnProcessedActions
         {
             // Only the infected action is described; adding more settings to this array extends
             // the "Name: Value; ..." line.
-            string outputMessage = new SettingValue[]
-                                       {
-                                           AdvancedProtectionLoggingServices.DescribeInfectedAction(scanningSettings),
-                                       }.Select(setting => setting.Name + ": " + setting.Value)
-                                        .JoinToString("; ");
-            return outputMessage;
+            return new SettingValue[]
+                       {
+                           AdvancedProtectionLoggingServices.DescribeInfectedAction(scanningSettings),
+                       }.Select(setting => setting.Name + ": " + setting.Value)
+                        .JoinToString("; ");
         }
     }
 }
