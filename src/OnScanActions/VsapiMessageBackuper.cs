@@ -92,10 +92,9 @@ namespace BusinessRules.Antivirus.OnScanActions
                 return recipient;
             }
 
-            var recipientEmailAddress = string.Empty;
             // Addresses that are already valid are returned as is; otherwise the value is treated
             // as a legacy Exchange DN and looked up, falling back to the input on failure.
-            return !TryGetEmailAddressByLegacyExchangeDn(recipient, out recipientEmailAddress) ? recipient : recipientEmailAddress;
+            return !TryGetEmailAddressByLegacyExchangeDn(recipient, out var recipientEmailAddress) ? recipient : recipientEmailAddress;
         }
 
         private bool TryGetEmailAddressByLegacyExchangeDn(string legacyExchangeDn, out string emailAddress)
@@ -114,17 +113,17 @@ namespace BusinessRules.Antivirus.OnScanActions
             {
                 // The DN is LDAP-escaped before it goes into the filter; only the first matching
                 // entry is used.
-                var entries = ActiveDirectoryHelper
+                var entry = ActiveDirectoryHelper
                     .QueryInGlobalCatalog(_directoryEntryFactory, "legacyExchangeDN=" + ActiveDirectoryHelper.EscapeLdapString(legacyExchangeDn), new []{"proxyAddresses", "mail"})
                     .Items
                     .FirstOrDefault();
 
-                if (entries == null)
+                if (entry == null)
                 {
                     return string.Empty;
                 }
 
-                return entries.GetEmailAddress();
+                return entry.GetEmailAddress();
             }, exception =>
             {
                 _logger.WriteException("TryGetEmailAddressByLegacyExchangeDn failed for legacyExchangeDN = " + legacyExchangeDn, exception);
