@@ -1,5 +1,4 @@
 using System.Linq;
-using BusinessRules.Antivirus.OnProcessedActions;
 using BusinessRules.Scanning;
 using Configuration.SecurityForExchange.Antivirus;
 using Enterprise.Common.Collections;
@@ -10,10 +9,6 @@ using InterceptorContext;
 
 namespace BusinessRules.Antivirus.OnProcessedActions
 {
-    #region Using Directives
-
-    #endregion
-
     /// <summary>
     /// Provides advanced logging of sconario, when message is processed using VSAPI Antivirus.
     /// </summary>

@@ -7,10 +7,6 @@ using InterceptorContext;
 
 namespace BusinessRules.Antivirus.OnProcessedActions
 {
-    #region Using Directives
-
-    #endregion
-
     /// <summary>
     /// Provides advanced logging of sconario, when message is processed using Antivirus.
     /// </summary>
