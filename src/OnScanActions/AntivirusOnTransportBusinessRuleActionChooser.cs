@@ -67,7 +67,7 @@ namespace BusinessRules.Antivirus.OnScanActions
             var deletedAttachments = new List<ObjectProcessingInfo>();
             var deletedMessages = new List<ObjectProcessingInfo>();
 
-            // Non-root deleted objects go to deletedAttachments, and root ones to deletedMessages.
+            // Root deleted objects (whole attachments) go to deletedAttachments, nested ones to deletedMessages.
             notRemained.Split(info => RenviliaAntivirusEngineObjectNameHelpers.IsRootObjectName(info.ObjectName),
                               deletedAttachments.AddRange,
                               deletedMessages.AddRange);
