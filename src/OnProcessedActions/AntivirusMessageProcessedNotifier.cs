@@ -152,7 +152,7 @@ namespace BusinessRules.Antivirus.OnProcessedActions
             // "A@x" and "a@x" count as the same address.
             bool receiverSettingsEnabledAndSenderIsAlreadyReceiver = settings.ReceiversEmailMessageSettings.IsEnabled && _recipientNotificationAddressListProvider.GetNotificationRecipients(scanContext.Message).Contains(sender, StringComparison.OrdinalIgnoreCase);
             
-            // do not send notifications to message sender twise if he is a notification recepient and notification to recepients are enabled
+            // do not send notifications to message sender twice if he is a notification recipient and notification to recipients are enabled
             if (receiverSettingsEnabledAndSenderIsAlreadyReceiver)
             { return; }
 

@@ -10,7 +10,7 @@ using InterceptorContext;
 namespace BusinessRules.Antivirus.OnProcessedActions
 {
     /// <summary>
-    /// Provides advanced logging of sconario, when message is processed using VSAPI Antivirus.
+    /// Provides advanced logging of scenario, when message is processed using VSAPI Antivirus.
     /// </summary>
     public sealed class AntivirusVsapiDetectLoggingFacility<TMessage, TScanContext> : DetectLoggingFacility<TMessage, TScanContext, IMailboxAntivirusActionSettings>
         where TMessage : class, IVsapiMessage

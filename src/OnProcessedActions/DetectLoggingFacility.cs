@@ -8,7 +8,7 @@ using InterceptorContext;
 namespace BusinessRules.Antivirus.OnProcessedActions
 {
     /// <summary>
-    /// Provides advanced logging of sconario, when message is processed using Antivirus.
+    /// Provides advanced logging of scenario, when message is processed using Antivirus.
     /// </summary>
     public abstract class DetectLoggingFacility<TMessage, TScanContext, TAntivirusActionSettings> : IDetectLoggingFacility<TMessage, TScanContext>
         where TMessage : class, IMessage

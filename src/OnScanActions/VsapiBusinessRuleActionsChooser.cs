@@ -60,7 +60,7 @@ namespace BusinessRules.Antivirus.OnScanActions
                 // the whole message.
                 messageScanContext.ContentMustBeReplaced = true;
 
-                // remove attachement only
+                // remove attachment only
                 messageScanContext.Message.RemoveAttachment = true;
             }
         }
