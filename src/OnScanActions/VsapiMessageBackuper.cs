@@ -82,12 +82,12 @@ namespace BusinessRules.Antivirus.OnScanActions
         /// </summary>
         private string GetFixedEmailAddresses(string addresses)
         {
-            return Common.Emailing.EmailHelper.JoinRecipients(Common.Emailing.EmailHelper.SplitRecipients(addresses).Select(GetMailboxEmailAddress).ToArray());
+            return EmailHelper.JoinRecipients(EmailHelper.SplitRecipients(addresses).Select(GetMailboxEmailAddress).ToArray());
         }
 
         private string GetMailboxEmailAddress(string recipient)
         {
-            if (Common.Emailing.EmailHelper.IsValidEmailAddress(recipient))
+            if (EmailHelper.IsValidEmailAddress(recipient))
             {
                 return recipient;
             }
