@@ -73,10 +73,7 @@ namespace BusinessRules.Antivirus.OnScanActions.ContentFiltering
             // Skip and delete have already returned, so the only action left must be clean; any
             // other enum value fails this guard.
             Guard.CheckTrue(NeedCleanContentFilteringDetectedObjects(scanContext), "NeedCleanContentFilteringDetectedObjects");
-            IReadOnlyCollection<ObjectProcessingInfo> detectedByContentFilteringObjectInfos = GetDetectedByContentFilteringObjectInfos(scanContext);
-            SetAttachmentFilteringCleanActions(
-                                                  detectedByContentFilteringObjectInfos,
-                                                  scanContext);
+            SetAttachmentFilteringCleanActions(GetDetectedByContentFilteringObjectInfos(scanContext), scanContext);
         }
 
         private static bool NeedSkipContentFilteringDetectedObjects(IAntivirusTransportMessageScanContext scanContext)
