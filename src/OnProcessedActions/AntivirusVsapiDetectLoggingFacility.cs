@@ -1,5 +1,4 @@
 using System.Linq;
-using BusinessRules.Antivirus.OnProcessedActions;
 using BusinessRules.Scanning;
 using Configuration.SecurityForExchange.Antivirus;
 using Enterprise.Common.Collections;
@@ -10,12 +9,8 @@ using InterceptorContext;
 
 namespace BusinessRules.Antivirus.OnProcessedActions
 {
-    #region Using Directives
-
-    #endregion
-
     /// <summary>
-    /// Provides advanced logging of sconario, when message is processed using VSAPI Antivirus.
+    /// Provides advanced logging of scenario, when message is processed using VSAPI Antivirus.
     /// </summary>
     public sealed class AntivirusVsapiDetectLoggingFacility<TMessage, TScanContext> : DetectLoggingFacility<TMessage, TScanContext, IMailboxAntivirusActionSettings>
         where TMessage : class, IVsapiMessage
