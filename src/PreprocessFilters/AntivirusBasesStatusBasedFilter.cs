@@ -19,14 +19,14 @@ namespace BusinessRules.Antivirus.PreprocessFilters
         /// Supplies the bases update status to the shared bases-status filter. Subclasses only
         /// choose the message type and status header.
         /// </summary>
-        private readonly AntivirusBasesStatusHolder _antivirusConfigurationContainer;
+        private readonly AntivirusBasesStatusHolder _basesStatusHolder;
 
         #endregion
 
-        protected AntivirusBasesStatusBasedFilter(IFilterLogger<TMessage> filterlogger, string interceptorStatusHeaderName, AntivirusBasesStatusHolder antivirusConfigurationContainer)
+        protected AntivirusBasesStatusBasedFilter(IFilterLogger<TMessage> filterlogger, string interceptorStatusHeaderName, AntivirusBasesStatusHolder basesStatusHolder)
             : base(filterlogger, interceptorStatusHeaderName)
         {
-            _antivirusConfigurationContainer = antivirusConfigurationContainer;
+            _basesStatusHolder = basesStatusHolder;
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace BusinessRules.Antivirus.PreprocessFilters
         /// </summary>
         protected override Enterprise.Configuration.Subsets.Updates.IUpdateStatus GetUpdateStatus()
         {
-            return _antivirusConfigurationContainer.StatusSubset;
+            return _basesStatusHolder.StatusSubset;
         }
     }
 }

@@ -14,8 +14,8 @@ namespace BusinessRules.Antivirus.PreprocessFilters
     /// </summary>
     public sealed class AntivirusTransportBasesStatusBasedFilter : AntivirusBasesStatusBasedFilter<IAntivirusTransportMessage>, IAntivirusTransportPreprocessFilter
     {
-        public AntivirusTransportBasesStatusBasedFilter(IFilterLogger<IAntivirusTransportMessage> filterlogger, string interceptorStatusHeaderName, AntivirusBasesStatusHolder antivirusConfigurationContainer)
-            : base(filterlogger, interceptorStatusHeaderName, antivirusConfigurationContainer)
+        public AntivirusTransportBasesStatusBasedFilter(IFilterLogger<IAntivirusTransportMessage> filterlogger, string interceptorStatusHeaderName, AntivirusBasesStatusHolder basesStatusHolder)
+            : base(filterlogger, interceptorStatusHeaderName, basesStatusHolder)
         {
         }
 

@@ -18,8 +18,8 @@ namespace BusinessRules.Antivirus.PreprocessFilters
         /// Resolves the header name once, at construction, so a later resource change is not picked
         /// up.
         /// </summary>
-        public AntivirusVsapiBasesStatusBasedFilter(IFilterLogger<IVsapiMessage> filterlogger, IResourceProvider resourceProvider, AntivirusBasesStatusHolder antivirusConfigurationContainer)
-            : base(filterlogger, resourceProvider.GetString_Antivirus_NewHeaderName_InterceptorStatus(), antivirusConfigurationContainer)
+        public AntivirusVsapiBasesStatusBasedFilter(IFilterLogger<IVsapiMessage> filterlogger, IResourceProvider resourceProvider, AntivirusBasesStatusHolder basesStatusHolder)
+            : base(filterlogger, resourceProvider.GetString_Antivirus_NewHeaderName_InterceptorStatus(), basesStatusHolder)
         {
         }
     }
