@@ -67,14 +67,14 @@ namespace BusinessRules.Antivirus.AttachmentFiltering {
         /// A rule counts as not applicable when it is disabled or has no matcher for its RuleId.
         /// This can happen after the rules change and before the expanded list is rebuilt.
         /// </summary>
-        private bool RuleIsApplicable(IAttachmentFilteringRule2 attachmentFilteringRule2, ITransportMessage message) {
-            bool result = attachmentFilteringRule2.IsRuleEnabled &&
-                _emailAddressesByRuleMatchers.TryGetValue(attachmentFilteringRule2.RuleId, out var matchers) &&
+        private bool RuleIsApplicable(IAttachmentFilteringRule2 attachmentFilteringRule, ITransportMessage message) {
+            bool result = attachmentFilteringRule.IsRuleEnabled &&
+                _emailAddressesByRuleMatchers.TryGetValue(attachmentFilteringRule.RuleId, out var matchers) &&
                 matchers.AreAnyOfMessageUsersMatchesRuleUsersScanSettings(message);
             // Logs every rule checked, whether it applies or not, so one message produces one
             // verbose line per rule.
             _logger.WriteVerbose(
-                $"Attachment filtering rule {attachmentFilteringRule2.RuleId} applicability check result: {result}");
+                $"Attachment filtering rule {attachmentFilteringRule.RuleId} applicability check result: {result}");
             return result;
         }
 
