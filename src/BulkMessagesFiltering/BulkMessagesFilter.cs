@@ -159,7 +159,6 @@ namespace BusinessRules.Antivirus.BulkMessagesFiltering
                 // lands between the prune and the removal can be lost with it.
                 if (!record.Value.Any())
                 {
-                    SynchronizedList<DateTime> _;
                     _messagesOccurrenceDictionary.TryRemove(record.Key, out _);
                 }
             }
