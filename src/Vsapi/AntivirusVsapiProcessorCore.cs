@@ -49,18 +49,11 @@ namespace BusinessRules.Antivirus.Vsapi
 
 		protected override string CreateLogMessage(IVsapiMessage message, [NotNull] Exception exception)
 		{
-			bool flag = _resourceProvider != null;
-			if (flag)
+			if (_resourceProvider != null)
 			{
-				IResourceProvider resourceProvider = _resourceProvider;
-				string subject = message.Subject;
-				string exception2 = exception.ToString();
-				string from = message.From;
-				string subject2 = subject;
-				string to = message.To;
 				// The submit time is formatted with the invariant culture here, unlike the engine
 				// logger.
-				return resourceProvider.GetString_Service_BusinessRules_AntivirusVsapi_ProcessException(exception2, from, subject2, message.SubmitTime.ToString(CultureInfo.InvariantCulture), to);
+				return _resourceProvider.GetString_Service_BusinessRules_AntivirusVsapi_ProcessException(exception.ToString(), message.From, message.Subject, message.SubmitTime.ToString(CultureInfo.InvariantCulture), message.To);
 			}
 			return string.Empty;
 		}
@@ -89,7 +82,7 @@ namespace BusinessRules.Antivirus.Vsapi
 		{
 			// The rule list holds only the password-protected attachment rule, so no other
 			// attachment filtering applies on this path.
-			AntivirusProcessorTask<IVsapiMessage> task = new AntivirusProcessorTask<IVsapiMessage>(context.Message, context.ContentId, true, new IAttachmentFilteringRule2[1] { new DetectPasswordProtectedOnlyAttachmentFilteringRule2() });
+			AntivirusProcessorTask<IVsapiMessage> task = new AntivirusProcessorTask<IVsapiMessage>(context.Message, context.ContentId, true, new IAttachmentFilteringRule2[] { new DetectPasswordProtectedOnlyAttachmentFilteringRule2() });
 			// First() throws InvalidOperationException if no processor can handle the task.
 			_processors.First((IHandler<AntivirusProcessorTask<IVsapiMessage>> processor) => processor.CanHandle(task)).Handle(task);
 			return task.GetResult();
