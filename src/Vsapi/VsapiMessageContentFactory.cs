@@ -29,12 +29,8 @@ namespace BusinessRules.Antivirus.Vsapi
 		protected string CreateContent([NotNull] Enterprise.Notifications.IEntityValueProvider valueProvider)
 		{
 			Enterprise.Notifications.IEntityDictionary entityDictionary = valueProvider.GetAllEntities();
-			IResourceProvider resourceProvider = ResourceProvider;
-			// These keys must match the constant names above and the names the entity provider
-			// supplies.
-			string value = entityDictionary.GetValue("VIRUS_NAME");
-			string value2 = entityDictionary.GetValue("FILE_NAME");
-			return resourceProvider.GetString_Service_BusinessRules_AntivirusVsapi_ObjectDeletedContentPlaceHolder(entityDictionary.GetValue("AVBASES_ISSUE_DATE"), value2, entityDictionary.GetValue("SERVER_NAME"), value);
+			// These keys must match the names the entity provider supplies.
+			return ResourceProvider.GetString_Service_BusinessRules_AntivirusVsapi_ObjectDeletedContentPlaceHolder(entityDictionary.GetValue(AvBasesIssueDate), entityDictionary.GetValue(FileName), entityDictionary.GetValue(ServerName), entityDictionary.GetValue(VirusName));
 		}
 	}
 }
