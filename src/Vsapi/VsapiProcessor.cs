@@ -52,7 +52,7 @@ namespace BusinessRules.Antivirus.Vsapi
 				}
 				// Example: the file "a.zip" and the object "b.exe" give "a.zip/b.exe"; a blank
 				// object name gives just "a.zip".
-				return fileName + "/" + objectName;
+				return fileName + ObjectPathComponentsDivider + objectName;
 			}
 			return base.ResolveObjectName(message, objectName);
 		}
