@@ -31,9 +31,9 @@ namespace BusinessRules.Antivirus.Vsapi
 			message.MimeType = _attachmentMimeType;
 			// The placeholder name is built from the original file name, so this must run before
 			// FileName is overwritten.
-			string text = ResourceProvider.GetString_Service_BusinessRules_AntivirusVsapi_ObjectDeletedNamePlaceHolder(message.FileName);
-			message.FileName = text;
-			message.DisplayName = text;
+			string placeholderName = ResourceProvider.GetString_Service_BusinessRules_AntivirusVsapi_ObjectDeletedNamePlaceHolder(message.FileName);
+			message.FileName = placeholderName;
+			message.DisplayName = placeholderName;
 		}
 	}
 }

@@ -18,14 +18,14 @@ namespace BusinessRules.Antivirus.Vsapi
 
 		public string CreateNewContent(IVsapiMessage message, IEntityValueProvider valueProvider)
 		{
-			string text = CreateContent(valueProvider);
+			string content = CreateContent(valueProvider);
 			if (GetNewMimeType(message) == "text/plain")
 			{
-				return text;
+				return content;
 			}
 			// PRE keeps the line breaks of the plain-text notice inside the HTML; the notice's names come
 			// from the sender, so they are encoded as text.
-			return "<HTML><BODY><PRE>" + WebUtility.HtmlEncode(text) + "</PRE></BODY></HTML>";
+			return "<HTML><BODY><PRE>" + WebUtility.HtmlEncode(content) + "</PRE></BODY></HTML>";
 		}
 
 		public void UpdateMessageProperties(IVsapiMessage message)
