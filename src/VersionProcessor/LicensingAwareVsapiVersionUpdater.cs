@@ -31,12 +31,12 @@ namespace BusinessRules.Antivirus.VersionProcessor
 		public void UpdateVsapiVersion()
 		{
 			IVsapiVersionSettings vsapiVersionSettings = ((IConfigurationLoader)_configurationManager).Load<IVsapiVersionSettings>();
-			uint num = CalculateAntivirusVersion();
+			uint version = CalculateAntivirusVersion();
 			// Saves only on change, which avoids needless configuration writes and change
 			// notifications.
-			if (vsapiVersionSettings.Version != num)
+			if (vsapiVersionSettings.Version != version)
 			{
-				vsapiVersionSettings.Version = num;
+				vsapiVersionSettings.Version = version;
 				_configurationManager.Save(vsapiVersionSettings);
 			}
 		}
