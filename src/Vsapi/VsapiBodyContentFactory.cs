@@ -35,7 +35,7 @@ namespace BusinessRules.Antivirus.Vsapi
 
 		private static string GetNewMimeType(IVsapiMessage message)
 		{
-			if (!(message.MimeType == "text/html") && !(message.MimeType == "text/plain"))
+			if (message.MimeType != "text/html" && message.MimeType != "text/plain")
 			{
 				return "text/plain";
 			}
