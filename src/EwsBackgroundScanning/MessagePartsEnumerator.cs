@@ -96,11 +96,11 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
       }
     }
 
-    private void ProcessItemAttachmentBody(IEwsItemAttachment currentItem, ItemDescriptor rootItem, IEwsAttachmentCollection owner)
+    private void ProcessItemAttachmentBody(IEwsItemAttachment attachment, ItemDescriptor rootItem, IEwsAttachmentCollection owner)
     {
-      if (IsBodyExists(currentItem.Item.Body) && _bodyScanEnabled)
+      if (IsBodyExists(attachment.Item.Body) && _bodyScanEnabled)
       {
-        _messageParts.Add(new ItemAttachmentBodyPart(_vsapiPropertiesProvider, rootItem, currentItem, owner));
+        _messageParts.Add(new ItemAttachmentBodyPart(_vsapiPropertiesProvider, rootItem, attachment, owner));
       }
     }
 
@@ -110,10 +110,10 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
       return !string.IsNullOrEmpty(body.Text);
     }
 
-    private void DoSafely<TItem, TAttachment>(Action<TItem, ItemDescriptor, TAttachment> processAttachmentAction, TItem currenItem, ItemDescriptor rootItem, TAttachment attachment)
+    private void DoSafely<TItem, TAttachment>(Action<TItem, ItemDescriptor, TAttachment> processAttachmentAction, TItem currentItem, ItemDescriptor rootItem, TAttachment attachment)
     {
       ExceptionHandling.CriticalExceptionSafeHandle(
-                () => processAttachmentAction(currenItem, rootItem, attachment),
+                () => processAttachmentAction(currentItem, rootItem, attachment),
                 exception => _logger.WriteException(rootItem, exception));
     }
 
