@@ -116,9 +116,9 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
 
 			// The To field joins recipient display names with ';', for example "Ann;Bob"; the
 			// all-recipients field joins addresses instead.
-			var originalsEmails = toRecipients.Select(recipient => recipient.Name).JoinToString(AddressSeparator);
+			var toRecipientNames = toRecipients.Select(recipient => recipient.Name).JoinToString(AddressSeparator);
 
-			properties.To = originalsEmails.IsNullOrWhiteSpace() ? _mailboxName : originalsEmails;
+			properties.To = toRecipientNames.IsNullOrWhiteSpace() ? _mailboxName : toRecipientNames;
 			properties.Cc = combinedCcBccRecipients.Select(recipient => recipient.Name).JoinToString(AddressSeparator); 
 			properties.AllRecipientEmailAddresses = combinedRecipients.Select(recipient => recipient.Address).JoinToString(AddressSeparator);
 			
