@@ -67,16 +67,16 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
         {
             // Mailboxes are matched by GUID; a missing mailbox or one without a valid SMTP address
             // is logged by user name and skipped.
-            foreach (IOnDemandMailboxScanningObject objTypeOnDemand in GetObjectsForScanSpecialType(true))
+            foreach (IOnDemandMailboxScanningObject mailboxForScan in GetObjectsForScanSpecialType(true))
             {
                 MailboxDescriptor mailbox;
-                if (_mailboxProvider.TryGetByGuid(objTypeOnDemand.UserGuid, out mailbox) && mailbox.IsSmtpAddressValid())
+                if (_mailboxProvider.TryGetByGuid(mailboxForScan.UserGuid, out mailbox) && mailbox.IsSmtpAddressValid())
                 {
                     yield return mailbox;
                     continue;
                 }
 
-                Parameters.EwsScanningLogger.LogMailboxNotFound(objTypeOnDemand.UserName);
+                Parameters.EwsScanningLogger.LogMailboxNotFound(mailboxForScan.UserName);
             }
         }
 
