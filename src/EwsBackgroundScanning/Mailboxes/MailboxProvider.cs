@@ -28,11 +28,11 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning.Mailboxes
 			return
 				$"(&" +
 				$"{MailboxAdItemHelper.GeneralMailboxQuery}" +
-				$"(objectGUID={ConvertGuidToOctectString(id)})" +
+				$"(objectGUID={ConvertGuidToOctetString(id)})" +
 				$")";
 		}
 
-		private static string ConvertGuidToOctectString(Guid guid)
+		private static string ConvertGuidToOctetString(Guid guid)
 		{
 			// Each GUID byte becomes an escaped hex pair, e.g. 0x0A gives "\0a", in the byte order
 			// of ToByteArray, as an LDAP binary filter needs.
