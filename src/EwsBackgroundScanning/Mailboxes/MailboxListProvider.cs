@@ -25,9 +25,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning.Mailboxes
 			var result = _directoryEntryFactory.QueryScannableMailboxes(GetScannableMailboxesQuery());
 			// ToArray runs the directory query once here, not on each enumeration of the result.
 			var mailboxes = result.Items.Select(item => item.GetMailboxDescriptor()).ToArray();
-			var scannableMailboxes = GetContainersInScanEnabledStorages(mailboxes);	
-			
-			return scannableMailboxes;
+			return GetContainersInScanEnabledStorages(mailboxes);
 		}
 
 		private static string GetScannableMailboxesQuery()
