@@ -53,7 +53,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning.EwsApi
             // Called on every service creation, before the first request is made.
             ServicePointManagerHelper.ConfigureServicePointManager(true);
             // UTC is used so that dates read from items are not shifted by the local time zone.
-            var exchangeService = new ExchangeService(GetRequestedServerVersion(), TimeZoneInfo.Utc) 
+            return new ExchangeService(GetRequestedServerVersion(), TimeZoneInfo.Utc)
             { 
                 TraceFlags = TraceFlags.All,
                 TraceListener = _verboseLogComponentInfoProvider.IsVerboseLoggingTurnedOnForComponent("AntivirusMailboxAgent") ? new EwsTraceListener(_componentLogger) : null,
@@ -61,8 +61,6 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning.EwsApi
                 Timeout = (int)_ewsTimeout.TotalMilliseconds,
                 TraceIsLimitedAndSimplified = true
             };
-
-            return exchangeService;
         }
 
         private ExchangeVersion GetRequestedServerVersion()
