@@ -53,7 +53,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
 
 		private MessageProperties CreateVsapiMessagePropertySet(ItemDescriptor rootItem, long objectSize)
 		{
-			var properties = new MessageProperties
+			return new MessageProperties
 			{
 				FolderName = rootItem.ParentFolderName,
 				Size = objectSize,
@@ -72,7 +72,6 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
 				Path = GetMailboxPath(_mailboxName, rootItem.ParentFolderName),
 				ReceivedByEmailAddress = string.Empty,
 			};
-			return properties;
 		}
 
 		private void FillItemSpecificFields(ItemDescriptor rootItem, MessageProperties properties)
