@@ -144,8 +144,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
 
 		private static bool IsImpersonationDeniedError(ServiceRemoteException exception)
 		{
-			const ServiceError impersonationDenied = ServiceError.ErrorImpersonationDenied;
-			return (exception as ServiceResponseException)?.ErrorCode == impersonationDenied;
+			return (exception as ServiceResponseException)?.ErrorCode == ServiceError.ErrorImpersonationDenied;
 		}
 
 		private static bool ShouldEwsScanBeAborted(ServiceRemoteException exception)
