@@ -7,7 +7,6 @@ using Enterprise.Common;
 using Enterprise.Common.Localizing;
 using Enterprise.Common.Logging;
 using Enterprise.Configuration;
-using Enterprise.Configuration.Subsets.EmailSendingSettings;
 
 namespace BusinessRules.Antivirus.EwsBackgroundScanning
 {
@@ -37,7 +36,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
         public string GetEwsServiceAddress()
         {
             string configurationAddress =
-                ((IExchangeWebServicesSettings)_configurationManager.Load<IEmailSendingSettingsSubset>()).WebServiceAddress;
+                _configurationManager.Load<IEmailSendingSettingsSubset>().WebServiceAddress;
 
             // Sorting puts port 444 entries first, and FirstOrDefault takes the first local one in
             // that order. Every candidate before it is resolved by DNS.
