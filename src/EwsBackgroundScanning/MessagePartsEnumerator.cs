@@ -7,7 +7,6 @@ using InterceptorContext;
 using Microsoft.Exchange.WebServices.Data;
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 namespace BusinessRules.Antivirus.EwsBackgroundScanning
 {
@@ -59,7 +58,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
       var ewsItem = exchangeService.GetEwsItem(ItemId);
       // The item is fetched again before the file is attached, then saved to the server with
       // Update.
-      ewsItem.Attachments.AddFileAttachment(attachment.Name, attachment.Contents.ConvertToStream((Encoding)null));
+      ewsItem.Attachments.AddFileAttachment(attachment.Name, attachment.Contents.ConvertToStream(null));
       ewsItem.Update();
     }
 
