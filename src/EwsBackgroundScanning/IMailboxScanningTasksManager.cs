@@ -3,8 +3,6 @@ using System.ServiceModel;
 
 using BusinessRules.Antivirus.EwsBackgroundScanning.EwsApi;
 
-using ServiceFault = BusinessRules.Antivirus.EwsBackgroundScanning.EwsScanMustBeAbortedError;
-
 namespace BusinessRules.Antivirus.EwsBackgroundScanning {
 
     /// <summary>
@@ -16,11 +14,11 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning {
     public interface IMailboxScanningTasksManager {
 
         [OperationContract]
-        [FaultContract(typeof(ServiceFault))]
+        [FaultContract(typeof(EwsScanMustBeAbortedError))]
         Guid AddMailboxScanningTask(MailboxDescriptor mailbox, MailBoxScanParameters scanParameters);
 
         [OperationContract]
-        [FaultContract(typeof(ServiceFault))]
+        [FaultContract(typeof(EwsScanMustBeAbortedError))]
         Guid AddPublicFolderScanningTask(PublicFolderDescriptor publicFolder, MailBoxScanParameters scanParameters);
 
         /// <summary>
@@ -31,11 +29,11 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning {
         void RemoveTask(Guid taskId);
 
         [OperationContract]
-        [FaultContract(typeof(ServiceFault))]
+        [FaultContract(typeof(EwsScanMustBeAbortedError))]
         void Cancel(Guid taskId);
 
         [OperationContract]
-        [FaultContract(typeof(ServiceFault))]
+        [FaultContract(typeof(EwsScanMustBeAbortedError))]
         EwsMessagesScanningReport GetTaskReport(Guid taskId);
     }
 }
