@@ -7,7 +7,6 @@ using InterceptorContext;
 using Microsoft.Exchange.WebServices.Data;
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 namespace BusinessRules.Antivirus.EwsBackgroundScanning
 {
@@ -59,7 +58,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
       var ewsItem = exchangeService.GetEwsItem(ItemId);
       // The item is fetched again before the file is attached, then saved to the server with
       // Update.
-      ewsItem.Attachments.AddFileAttachment(attachment.Name, attachment.Contents.ConvertToStream((Encoding)null));
+      ewsItem.Attachments.AddFileAttachment(attachment.Name, attachment.Contents.ConvertToStream(null));
       ewsItem.Update();
     }
 
@@ -96,11 +95,11 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
       }
     }
 
-    private void ProcessItemAttachmentBody(IEwsItemAttachment currentItem, ItemDescriptor rootItem, IEwsAttachmentCollection owner)
+    private void ProcessItemAttachmentBody(IEwsItemAttachment attachment, ItemDescriptor rootItem, IEwsAttachmentCollection owner)
     {
-      if (IsBodyExists(currentItem.Item.Body) && _bodyScanEnabled)
+      if (IsBodyExists(attachment.Item.Body) && _bodyScanEnabled)
       {
-        _messageParts.Add(new ItemAttachmentBodyPart(_vsapiPropertiesProvider, rootItem, currentItem, owner));
+        _messageParts.Add(new ItemAttachmentBodyPart(_vsapiPropertiesProvider, rootItem, attachment, owner));
       }
     }
 
@@ -110,10 +109,10 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
       return !string.IsNullOrEmpty(body.Text);
     }
 
-    private void DoSafely<TItem, TAttachment>(Action<TItem, ItemDescriptor, TAttachment> processAttachmentAction, TItem currenItem, ItemDescriptor rootItem, TAttachment attachment)
+    private void DoSafely<TItem, TAttachment>(Action<TItem, ItemDescriptor, TAttachment> processAttachmentAction, TItem currentItem, ItemDescriptor rootItem, TAttachment attachment)
     {
       ExceptionHandling.CriticalExceptionSafeHandle(
-                () => processAttachmentAction(currenItem, rootItem, attachment),
+                () => processAttachmentAction(currentItem, rootItem, attachment),
                 exception => _logger.WriteException(rootItem, exception));
     }
 

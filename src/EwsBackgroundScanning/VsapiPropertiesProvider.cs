@@ -53,7 +53,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
 
 		private MessageProperties CreateVsapiMessagePropertySet(ItemDescriptor rootItem, long objectSize)
 		{
-			var properties = new MessageProperties
+			return new MessageProperties
 			{
 				FolderName = rootItem.ParentFolderName,
 				Size = objectSize,
@@ -72,7 +72,6 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
 				Path = GetMailboxPath(_mailboxName, rootItem.ParentFolderName),
 				ReceivedByEmailAddress = string.Empty,
 			};
-			return properties;
 		}
 
 		private void FillItemSpecificFields(ItemDescriptor rootItem, MessageProperties properties)
@@ -116,9 +115,9 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
 
 			// The To field joins recipient display names with ';', for example "Ann;Bob"; the
 			// all-recipients field joins addresses instead.
-			var originalsEmails = toRecipients.Select(recipient => recipient.Name).JoinToString(AddressSeparator);
+			var toRecipientNames = toRecipients.Select(recipient => recipient.Name).JoinToString(AddressSeparator);
 
-			properties.To = originalsEmails.IsNullOrWhiteSpace() ? _mailboxName : originalsEmails;
+			properties.To = toRecipientNames.IsNullOrWhiteSpace() ? _mailboxName : toRecipientNames;
 			properties.Cc = combinedCcBccRecipients.Select(recipient => recipient.Name).JoinToString(AddressSeparator); 
 			properties.AllRecipientEmailAddresses = combinedRecipients.Select(recipient => recipient.Address).JoinToString(AddressSeparator);
 			
