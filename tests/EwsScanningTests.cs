@@ -26,7 +26,7 @@ using Xunit;
 
 namespace BusinessRules.Antivirus.Tests
 {
-    /// <summary>EWS background (J7) and on-demand (J8) scanning and the tasks manager (J9), through the start's own classes.</summary>
+    /// <summary>EWS background and on-demand scanning and the tasks manager, through the start's own classes.</summary>
     public class EwsScanningTests
     {
         private readonly AntivirusStart _start;

@@ -15,7 +15,7 @@ using Xunit;
 namespace BusinessRules.Antivirus.Tests
 {
     /// <summary>
-    /// Attachment filtering (J3) and bulk messages filtering (J4) through the start, which runs them
+    /// Attachment filtering and bulk messages filtering through the start, which runs them
     /// in front of the licence check; then the rules they rest on.
     /// </summary>
     public class TransportFiltersTests

@@ -19,7 +19,7 @@ using Xunit;
 
 namespace BusinessRules.Antivirus.Tests
 {
-    /// <summary>Transport scanning (J1) and the pre-process filters (J2), through the start's own classes.</summary>
+    /// <summary>Transport scanning and the pre-process filters, through the start's own classes.</summary>
     public class TransportTests
     {
         private readonly AntivirusStart _start;

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace BusinessRules.Antivirus.Tests
 {
-    /// <summary>The VSAPI version updater (J11), the background scanning schedule (J12) and the engine problems emulation (J13).</summary>
+    /// <summary>The VSAPI version updater, the background scanning schedule and the engine problems emulation.</summary>
     public class VersionScheduleTests
     {
         private static readonly DateTime BasesDate = new DateTime(2026, 12, 10, 0, 0, 0, DateTimeKind.Utc);

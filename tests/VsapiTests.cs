@@ -17,7 +17,7 @@ using Xunit;
 
 namespace BusinessRules.Antivirus.Tests
 {
-    /// <summary>Mailbox (VSAPI) scanning of message parts (J5) and the VSAPI filters (J6), through the start's own classes.</summary>
+    /// <summary>Mailbox (VSAPI) scanning of message parts and the VSAPI filters, through the start's own classes.</summary>
     public class VsapiTests
     {
         private readonly AntivirusStart _start;
