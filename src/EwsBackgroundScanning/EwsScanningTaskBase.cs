@@ -412,7 +412,8 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
         /// <summary>
         /// Polls once a second. On stop or timeout it cancels the task and returns the last report,
         /// which is not completed. IsCancelRequested is expected there, so the container is counted
-        /// as processed but not scanned.
+        /// as processed but not scanned. The report is read once more on return, so one that asks
+        /// for abortion raises the fault even if it completed during a poll.
         /// </summary>
         private EwsMessagesScanningReport AwaitScanningTaskResult(Guid taskId, TimeSpan timeout)
         {
@@ -430,7 +431,7 @@ namespace BusinessRules.Antivirus.EwsBackgroundScanning
                 }
             }
 
-            return report;
+            return Parameters.MailboxScanningTasksManager.GetTaskReport(taskId);
         }
 
         /// <summary>
